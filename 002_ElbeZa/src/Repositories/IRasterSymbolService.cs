@@ -1,0 +1,12 @@
+using ElbeZa.Entities;
+
+namespace ElbeZa.Repositories
+{
+    /// <summary>
+    /// Returns null when no symbol has the given id.
+    /// </summary>
+    public interface IRasterSymbolService
+    {
+        RasterSymbol? GetRasterSymbolById(int id);
+    }
+}
