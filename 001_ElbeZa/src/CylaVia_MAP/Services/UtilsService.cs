@@ -100,7 +100,7 @@ namespace CylaVia_MAP.Services
                 // Unless split by geometry type is requested, only types of the default geometry
                 // type are kept.
                 if (!separateByGeometryType)
-                    result = result.FindAll(passportTypeEx => passportTypeEx.GeometryType == GeometryType.Default);//tylko pasporty z elementow
+                    result = result.FindAll(passportTypeEx => passportTypeEx.GeometryType == (int)DBGeometryType.UNKNOWN);//tylko pasporty z elementow
 
                 return result;
             }

@@ -157,7 +157,7 @@ namespace CylaVia_MAP.Services
             var json = _utilsService.ReadHttpJsonData(url, _authorization, out var statusCode);
             if (statusCode == HttpStatusCode.OK)
             {
-                numberOfFeatures = ConversionUtils.StringToInt(json);
+                numberOfFeatures = ConversionUtils.StringToInt(json) ?? 0;
             }
             else
             {

@@ -37,7 +37,7 @@ namespace ElbeZa.Entities
         /// axes, with 20 points on the outline. Example: box 0..4 by 0..2 gives center (2, 1) and
         /// axes 2 and 1.
         /// </summary>
-        public PointD[] EllipseToPointArray(PointD[] newCoords)
+        public PointD[] EllipseToPointArray(PointD[] newCoords = null)
         {
             RectangleD mbr = Utils.CalcMBR(Coordinates.ToArray());
             // When newCoords is given it replaces Coordinates as the source of the box.

@@ -99,6 +99,27 @@ namespace ElbeZa.Entities
             }
             return defaultValue;
         }
+
+        public T GetValueDef<T>(string key, T defaultValue)
+        {
+            foreach (SchemaElementFeature cecha in schemaElementFeatureList)
+            {
+                if (cecha.name == key)
+                {
+                    try
+                    {
+                        if (typeof(T) == typeof(SKColor))
+                            return (T)(object)SKColor.Parse(cecha.value);
+                        return (T)Convert.ChangeType(cecha.value, typeof(T), CultureInfo.InvariantCulture);
+                    }
+                    catch
+                    {
+                        return defaultValue;
+                    }
+                }
+            }
+            return defaultValue;
+        }
     }
 
     public class SchemaElementFeature

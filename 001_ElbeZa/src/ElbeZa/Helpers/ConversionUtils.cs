@@ -277,14 +277,14 @@ public static class ConversionUtils
         return true;
     }
 
-    public static string CoordinatesToString(IEnumerable<PointD> coordinates, string delimiter = ", ")
+    public static string CoordinatesToString(this IEnumerable<PointD> coordinates, string delimiter = ", ")
     {
         // Each point is written as X, delimiter, Y with up to eight decimals, and points are
         // joined with the same delimiter, so the output is a flat list of numbers.
         return string.Join(delimiter, coordinates.Select(coord => string.Format(CultureInfo.InvariantCulture, "{0:0.########}{2}{1:0.########}", coord.X, coord.Y, delimiter)));
     }
 
-    public static string DoubleToString(double value)
+    public static string DoubleToString(this double value)
     {
         return string.Format(CultureInfo.InvariantCulture, "{0:0.########}", value);
     }

@@ -14,7 +14,7 @@ using SkiaSharp;
 
 namespace ElbeZa.Helpers
 {
-    public class Utils
+    public static class Utils
     {
         /// <summary>
         /// Returns a RectangleD built as (left, top, right, bottom): minX, maxY, maxX, minY. An
@@ -507,7 +507,7 @@ namespace ElbeZa.Helpers
 
         // 3.0 CylaVia5 umożliwia szybkie rozpoznanie typu obiektu graficznego po części nazwy PMP
         // _POINT, _LINESTRING, _POLYGON
-        public static string ParsePassportTypeName(string value, out DBGeometryType geometryType)
+        public static string ParsePassportTypeName(this string value, out DBGeometryType geometryType)
         {
             string name = value;
             geometryType = DBGeometryType.UNKNOWN;
