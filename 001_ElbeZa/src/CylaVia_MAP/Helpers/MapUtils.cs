@@ -60,7 +60,7 @@ namespace CylaVia_MAP.Helpers
         public static string SrsToEpsg(string srsname)
         {
             if (string.IsNullOrEmpty(srsname)) return "";
-            return srsname.ToUpper().Substring(srsname.IndexOf("EPSG")).Replace("::", ":");
+            return srsname.ToUpper().Substring(srsname.ToUpper().IndexOf("EPSG")).Replace("::", ":");
         }
 
         public static string WebMercatorBBoxToGeographicBBox(string bbox)

@@ -69,7 +69,7 @@ namespace CylaVia_MAP.Services
         /// </summary>
         public bool BBoxToWgs84BBox(string bbox, string epsg, out PointD leftTop, out PointD rightBottom)
         {
-            if (!ConversionUtils.BboxStringToRect(bbox, out leftTop, out rightBottom))
+            if (!ConversionUtils.BboxStringToRect(bbox, out leftTop, out rightBottom, epsg))
             {
                 return false;
             }

@@ -415,11 +415,11 @@ namespace CylaVia_MAP.Services
                 return new PointD(); 
             }).ToList().FindAll(coord => !coord.IsEmpty);
 
-            // An ellipse replaces the reprojected coordinates with its own generated point array.
-            // Those points are not passed through the transform above.
+            // An ellipse replaces the reprojected coordinates with its own generated point array,
+            // built around the box of those reprojected (or placed) points.
             if (graphicElement is GraphicEllipse ellipse)
             {
-                coords = ellipse.EllipseToPointArray().ToList();
+                coords = ellipse.EllipseToPointArray(coords.ToArray()).ToList();
             }
 
             // For a CRS that uses northing/easting axis order, X and Y are swapped after

@@ -230,11 +230,13 @@ public static class ConversionUtils
             rightBottom.Y = Math.Min(y1, y2);
 
             // When the coordinate system uses latitude/longitude or northing/easting order, the
-            // values were sent in that order, so X and Y are swapped on both corners.
+            // values were sent in that order, so X and Y are swapped on both corners, and the
+            // corners change places, as the ordering above ran on the unswapped axes.
             if (EPSGTreatsAsNorthingEasting(epsg))
             {
                 ChangeAxisOrientation(ref leftTop);
                 ChangeAxisOrientation(ref rightBottom);
+                (leftTop, rightBottom) = (rightBottom, leftTop);
             }
         }
         catch
