@@ -13,7 +13,7 @@ namespace ElbeZa.Helpers
         public const string EPSG_4326 = "EPSG:4326";
         public const string EPSG_3857 = "EPSG:3857";
 
-        public static int? StringToInt(string value)
+        public static int? StringToInt(this string value)
         {
             if (!string.IsNullOrEmpty(value))
             {

@@ -64,8 +64,8 @@ namespace ElbeZa.Repositories
                     string dateTime = record.GetDateTimeStr("DATETIME");
                     if (String.IsNullOrEmpty(dateTime))
                         dateTime = record.GetString("DATETIME_STRING");
-                    Picture picture = new Picture(record.GetInt("ID"), record.GetString("FILE_NAME"), dateTime, pos);
-                    int pictureGroupId = record.GetInt("GROUP_ID");
+                    Picture picture = new Picture(record.GetInt("ID", 0), record.GetString("FILE_NAME"), dateTime, pos);
+                    int pictureGroupId = record.GetInt("GROUP_ID", 0);
                     // Linear search per row; grouping relies on GROUP_ID alone, so rows with no
                     // group share the group that GetInt returns for a null value.
                     var pictureGroup = result.Find(pictureGroup => pictureGroup.Id == pictureGroupId);
@@ -170,7 +170,7 @@ namespace ElbeZa.Repositories
             // returns the new ID as an out parameter.
             if (_appConfigService.GetAppConfig().picturesAsExternalData)
             {
-                dbPars.AddOut("ID", DBParameterType.Integer);
+                dbPars.AddOut("ID", DBParameterType.INTEGER);
                 DBRecord record = _dbService.ExecuteProcedure("ADD_PICTURE", dbPars, true);
                 id = record.GetInt("ID");
             }

@@ -94,6 +94,11 @@ namespace ElbeZa.Entities
         }
 
         /// <summary>
+        /// Numery klas obiektów w kolejności GetClassId (0 - symb. gr. ... 7 - punkt)
+        /// </summary>
+        public enum GraphicType { Picture, Graph, Polyline, Circle, Arc, Contour, Text, Tag }
+
+        /// <summary>
         /// Zwraca numer klasy danego typu obiektu
         /// [symb. gr. - 0, symb. wyz. - 1, polilinia lub poligon - 2, elipsa - 3, łuk - 4, polilinia - 5, tekst - 6, punkt - 7]
         /// </summary>

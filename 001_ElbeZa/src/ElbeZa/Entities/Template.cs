@@ -183,7 +183,7 @@ namespace ElbeZa.Entities
         /// <summary>
         /// A null layer number is stored as -1.
         /// </summary>
-        public TemplateParams(string passportTypeName, int? layerNr)
+        public TemplateParams(string passportTypeName, int? layerNr = null)
         {
             PassportTypeName = passportTypeName;
             // LayerNr is not nullable, so -1 stands for no layer.
