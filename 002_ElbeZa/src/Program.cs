@@ -43,6 +43,7 @@ namespace ElbeZa
                             services.AddSingleton<IConfigurationService, ConfigurationService>();
                             services.AddSingleton<ICacheService, CacheService>();
                             services.AddSingleton<ILicenceService, LicenceService>();
+                            services.AddSingleton<IConnectedUserService, ConnectedUserService>();
                             services.AddSingleton<IDBService, DBService>();
                             services.AddSingleton<IUtilsService, UtilsService>();
                             services.AddSingleton<IAuthService, AuthService>();

@@ -21,6 +21,8 @@ namespace Oracle.ManagedDataAccess.Client
             "YYYY" => "yyyy", "YY" => "yy", "MM" => "MM", "DD" => "dd", "HH24" => "HH", "MI" => "mm", "SS" => "ss", "FF" => "fffffff", _ => "hh",
         }, RegexOptions.IgnoreCase);
 
+        private static long sessions;
+
         private static object Number(decimal d) => d == decimal.Truncate(d) ? (object)(long)d : (double)d;
 
         public static void Register(OracleConnection con)
@@ -43,6 +45,9 @@ namespace Oracle.ManagedDataAccess.Client
             db.CreateFunction("TO_CHAR", (object v, string f) => IsNull(v) ? null : v is string s ? DateTime.Parse(s, inv).ToString(NetFormat(f), inv) : Convert.ToString(v, inv), true);
             db.CreateFunction("TO_DATE", (string s, string f) => s == null ? null : DateText(DateTime.ParseExact(s, NetFormat(f), inv)), true);
             db.CreateFunction("CHR", (long n) => ((char)n).ToString(), true);
+            // SYS_CONTEXT('USERENV', 'SID'): the session id, one per open connection.
+            long sid = Interlocked.Increment(ref sessions);
+            db.CreateFunction("SYS_CONTEXT", (string space, string name) => space == "USERENV" && name == "SID" ? sid.ToString(inv) : null);
             db.CreateFunction("REGEXP_SUBSTR", (string s, string p) => s == null ? null : Regex.Match(s, p) is { Success: true } m ? m.Value : null, true);
 
             // REST.GETRESTINFO(name): the value stored under that name (table REST_INFO), NULL when none is stored.

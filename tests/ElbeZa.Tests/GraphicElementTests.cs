@@ -44,7 +44,7 @@ namespace ElbeZa.Tests
         private static SdoGeometry Line(decimal x) => Geometry(2002, 2, x, 50.2m, x + 0.1m, 50.3m);
 
         [Fact]
-        public void Elements_of_the_layer_inside_the_bbox_come_with_geometry_and_paint()
+        public void ElementsOfTheLayerInsideTheBboxComeWithGeometryAndPaint()
         {
             int roads = Type("DROGI"), wells = Type("STUDNIE");
             int road = Element(roads, 2, Line(19.5m), ("PASSPORT_ID", 8), ("NR", "D-1"), ("COLOR", 255), ("LINEWIDTH", 3), ("LAYER_NR", 2),
@@ -64,7 +64,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public void Paging_gives_the_page_from_startindex_and_the_total()
+        public void PagingGivesThePageFromStartindexAndTheTotal()
         {
             int type = Type("RURY");
             var ids = new[] { 19.1m, 19.3m, 19.5m }.Select(x => Element(type, 5, Line(x))).ToList();
@@ -77,7 +77,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public void Count_counts_the_elements_of_the_geometry_kind()
+        public void CountCountsTheElementsOfTheGeometryKind()
         {
             int type = Type("KABLE");
             Element(type, 2, Line(19.1m));
@@ -89,7 +89,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public void Describe_lists_each_detail_name_of_a_type_once()
+        public void DescribeListsEachDetailNameOfATypeOnce()
         {
             int type = Type("MOSTY");
             Element(type, 2, Line(19.1m), ("DETAILS", "[{\"name\": \"Nośność\", \"value\": \"40\"}]"));
@@ -103,7 +103,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public void An_added_polygon_is_stored_closed_and_read_back()
+        public void AnAddedPolygonIsStoredClosedAndReadBack()
         {
             Type("DZIALKI");
             var points = new List<PointD> { new(19.1, 50.1), new(19.3, 50.1), new(19.3, 50.3) };
@@ -118,7 +118,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public void A_moved_point_is_found_at_its_new_place()
+        public void AMovedPointIsFoundAtItsNewPlace()
         {
             int type = Type("HYDRANTY");
             int id = Element(type, 7, new SdoGeometry { SdoGtype = 2001, SdoSrid = 4326, Point = new SdoPoint { X = 21.5m, Y = 50.5m } });

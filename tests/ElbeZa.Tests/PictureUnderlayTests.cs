@@ -70,7 +70,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public void Picture_groups_come_from_inside_the_bbox_only()
+        public void PictureGroupsComeFromInsideTheBboxOnly()
         {
             Insert("insert into FAST_PICTURES_GROUP (ID, NAME) values (:ID, :NAME)", ("ID", 61), ("NAME", "Most"));
             Insert("insert into FAST_PICTURES_GROUP (ID, NAME) values (:ID, :NAME)", ("ID", 62), ("NAME", "Daleko"));
@@ -88,7 +88,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public void Underlay_gives_the_elements_of_the_requested_layers_whole_and_tiled()
+        public void UnderlayGivesTheElementsOfTheRequestedLayersWholeAndTiled()
         {
             // whole layers: layer 1 a line, layer 2 a point
             Insert("insert into FAST_SCHEMAUNDERLAY (ID, ID_SCHEMA, NAME, TILED) values (61, 61, 'Plan', 0)");
@@ -111,7 +111,7 @@ namespace ElbeZa.Tests
             (List<SchemaElement>)((JsonResult)_controller.GetUnderlayElements(underlayId, zoom, "1", "19.9,51.9,20.1,52.1")).Value;
 
         [Fact]
-        public async Task Map_data_urls_refuse_login_without_a_licence()
+        public async Task MapDataUrlsRefuseLoginWithoutALicence()
         {
             var auth = _server.AddUser("mapa", "mapa");
             foreach (var url in new[] { "elementy_graficzne/WODOCIAG?bbox=14,49,24,55", "picture?bbox=14,49,24,55", "podklady/1/10?layers=1&bbox=14,49,24,55" })

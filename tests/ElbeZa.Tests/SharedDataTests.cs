@@ -34,7 +34,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public async Task Login_lets_a_known_user_in_and_refuses_a_wrong_password()
+        public async Task LoginLetsAKnownUserInAndRefusesAWrongPassword()
         {
             var auth = _server.AddUser("jan", "Tajne.12");
             Assert.Equal(HttpStatusCode.OK, (await Get(_server, "shared_data/passport_types", auth)).Status);
@@ -42,7 +42,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public async Task Graphic_elements_count_and_describe_are_refused_without_a_licence()
+        public async Task GraphicElementsCountAndDescribeAreRefusedWithoutALicence()
         {
             var auth = _server.AddUser("gis", "gis");
             foreach (var url in new[] { "shared_data/wms/graphic_elements?layers=A&bbox=14,49,24,55", "shared_data/wfs/graphic_elements/count?layers=A", "shared_data/wfs/graphic_elements/describe?layers=A" })
@@ -54,7 +54,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public async Task Paint_template_is_null_without_a_default_config_and_needs_the_stored_query_with_one()
+        public async Task PaintTemplateIsNullWithoutADefaultConfigAndNeedsTheStoredQueryWithOne()
         {
             var auth = _server.AddUser("malarz", "farba");
             Assert.Equal((HttpStatusCode.OK, "null"), await Get(_server, "shared_data/paint_template", auth));
@@ -69,7 +69,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public async Task Vector_symbols_are_read_from_the_database()
+        public async Task VectorSymbolsAreReadFromTheDatabase()
         {
             // VectorSymbolService reads the symbols once, when it is first made: a server of its own
             using var server = new RestServer();
@@ -86,14 +86,14 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public async Task Passport_types_give_the_whole_type_and_each_geometry_kind_with_its_bbox()
+        public async Task PassportTypesGiveTheWholeTypeAndEachGeometryKindWithItsBbox()
         {
             Insert("insert into FAST_PASSPORT_TYPE (ID, NAME) values (:ID, :NAME)", ("ID", 61), ("NAME", "B6_WODOCIAG"));
             Insert("insert into FAST_PASSPORT_TYPE (ID, NAME) values (:ID, :NAME)", ("ID", 62), ("NAME", "B6_PUSTY"));
-            string element = "insert into FAST_GRAPHIC_ELEMENT (ID_PASSPORT_TYPE, CLASS_ID, GEOM) values (61, ";
-            _db.ExecuteNonQuery(element + "7, SDO_GEOMETRY(2001, 4326, SDO_POINT_TYPE(20, 52, NULL), NULL, NULL))");
-            _db.ExecuteNonQuery(element + "2, SDO_GEOMETRY(2002, 4326, NULL, SDO_ELEM_INFO_ARRAY(1, 2, 1), SDO_ORDINATE_ARRAY(19, 51, 21, 53)))");
-            _db.ExecuteNonQuery(element + "2, SDO_GEOMETRY(2003, 4326, NULL, SDO_ELEM_INFO_ARRAY(1, 1003, 1), SDO_ORDINATE_ARRAY(22, 50, 23, 50, 23, 51, 22, 50)))");
+            string element = "insert into FAST_GRAPHIC_ELEMENT (ID_PASSPORT_TYPE, ATTRIBUTES, CLASS_ID, GEOM) values (61, ";
+            _db.ExecuteNonQuery(element + "0, 7, SDO_GEOMETRY(2001, 4326, SDO_POINT_TYPE(20, 52, NULL), NULL, NULL))");
+            _db.ExecuteNonQuery(element + "0, 2, SDO_GEOMETRY(2002, 4326, NULL, SDO_ELEM_INFO_ARRAY(1, 2, 1), SDO_ORDINATE_ARRAY(19, 51, 21, 53)))");
+            _db.ExecuteNonQuery(element + "4, 2, SDO_GEOMETRY(2003, 4326, NULL, SDO_ELEM_INFO_ARRAY(1, 1003, 1), SDO_ORDINATE_ARRAY(22, 50, 23, 50, 23, 51, 22, 50)))");
 
             var (status, body) = await Get(_server, "shared_data/passport_types", _server.AddUser("typy", "typy"));
             Assert.Equal(HttpStatusCode.OK, status);

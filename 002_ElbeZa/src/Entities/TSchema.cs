@@ -207,20 +207,14 @@ namespace ElbeZa.Entities
     /// Arc (code 4): base, centre point, Int32 radius X, Int32 radius Y, Double start angle,
     /// Double sweep angle (degrees, counter-clockwise from east); drawn as a LINESTRING.
     /// </summary>
-    public class TSchemaArc : TSchemaElBase
+    public class TSchemaArc : TSchemaEllipse
     {
-        public PointD center;
-        public int radiusX;
-        public int radiusY;
         public double startAngle;
         public double sweepAngle;
 
         public TSchemaArc(BinaryReader reader, bool withId)
             : base(reader, withId)
         {
-            center = ReadPoint(reader);
-            radiusX = reader.ReadInt32();
-            radiusY = reader.ReadInt32();
             startAngle = reader.ReadDouble();
             sweepAngle = reader.ReadDouble();
         }

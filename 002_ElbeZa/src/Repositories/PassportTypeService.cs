@@ -72,7 +72,7 @@ namespace ElbeZa.Repositories
         public List<PassportTypeEx> GetPassportTypesEx()
         {
             var boxes = new Dictionary<(int, int), Bbox>();
-            var records = _dbService.ExecuteQuery("select ID_PASSPORT_TYPE, CLASS_ID, FAST_GEOM.TO_WKTGEOMETRY(GEOM) as WKT from FAST_GRAPHIC_ELEMENT where GEOM is not NULL");
+            var records = _dbService.ExecuteQuery("select ID_PASSPORT_TYPE, CLASS_ID, ATTRIBUTES, FAST_GEOM.TO_WKTGEOMETRY(GEOM) as WKT from FAST_GRAPHIC_ELEMENT where GEOM is not NULL");
             records.ForEach(record =>
             {
                 var bbox = record.GetBbox("WKT");
@@ -82,7 +82,7 @@ namespace ElbeZa.Repositories
                 {
                     0 or 1 or 7 => 1,
                     4 or 5 => 2,
-                    2 => record.GetString("WKT", "").StartsWith("POLYGON") ? 3 : 2,
+                    2 => (record.GetInt("ATTRIBUTES", 0) & 4) != 0 ? 3 : 2, // bit 4 closes a polyline (GraphicPolyline)
                     3 => 3,
                     _ => 0,
                 };

@@ -18,13 +18,15 @@ namespace ElbeZa.Services
         private readonly IConfigurationService _configurationService;
         private readonly ILicenceService _licenceService;
         private readonly IHttpContextAccessor _httpContextAccessor;
+        private readonly IConnectedUserService _connectedUserService;
         private readonly StoredSQL _storedSQL;
 
-        public DBService(IConfigurationService configurationService, ILicenceService licenceService, ICacheService cacheService, IHttpContextAccessor httpContextAccessor)
+        public DBService(IConfigurationService configurationService, ILicenceService licenceService, ICacheService cacheService, IHttpContextAccessor httpContextAccessor, IConnectedUserService connectedUserService)
         {
             _configurationService = configurationService;
             _licenceService = licenceService;
             _httpContextAccessor = httpContextAccessor;
+            _connectedUserService = connectedUserService;
             _storedSQL = new StoredSQL(this, cacheService, licenceService);
         }
 
@@ -236,17 +238,15 @@ namespace ElbeZa.Services
         private static bool IsNull(object value) => value == null || value is DBNull || value is INullable { IsNull: true };
 
         /// <summary>
-        /// Sets the ADM session of the signed-in user (claim adm_session_id) as the client identifier
-        /// of the connection, so the database can tell whose change it records; a request without that
-        /// claim (Basic authentication) sets nothing.
+        /// Stores the Oracle session id of the connection against the user of the request
+        /// (IConnectedUserService), so a change made in that session can be traced back to the user.
         /// </summary>
         private void SaveSessionId(OracleConnection connection)
         {
-            var claim = _httpContextAccessor.HttpContext?.User.FindFirst(Consts.CLAIMTYPE_ADMSESSIONID);
-            if (claim == null) return;
-            using var command = new OracleCommand("begin DBMS_SESSION.SET_IDENTIFIER(:SESSION_ID); end;", connection) { BindByName = true };
-            command.Parameters.Add("SESSION_ID", claim.Value);
-            command.ExecuteNonQuery();
+            var user = _httpContextAccessor.HttpContext?.User;
+            if (user == null) return;
+            using var command = new OracleCommand("select SYS_CONTEXT('USERENV', 'SID') from DUAL", connection);
+            _connectedUserService.AddOracleSessionId(user, Convert.ToInt32(command.ExecuteScalar()));
         }
     }
 }
