@@ -150,8 +150,6 @@ namespace Oracle.ManagedDataAccess.Client
         public OracleParameter(string parameterName, OracleDbType oraType) { ParameterName = parameterName; dbType = oraType; }
         public OracleParameter(string parameterName, OracleDbType oraType, ParameterDirection direction) : this(parameterName, oraType) { Direction = direction; }
         public OracleParameter(string parameterName, OracleDbType oraType, object obj, ParameterDirection direction) : this(parameterName, oraType, direction) { Value = obj; }
-        public OracleParameter(string parameterName, OracleDbType oraType, int size) : this(parameterName, oraType) { Size = size; }
-        public OracleParameter(string parameterName, OracleDbType oraType, int size, object obj, ParameterDirection direction) : this(parameterName, oraType, obj, direction) { Size = size; }
 
         /// <summary>When not set, taken from the value's type as Oracle's client does.</summary>
         public OracleDbType OracleDbType
@@ -250,11 +248,8 @@ namespace Oracle.ManagedDataAccess.Client
 
         public OracleParameter Add(OracleParameter paramObj) { list.Add(paramObj); return paramObj; }
         public OracleParameter Add(string name, object val) => Add(new OracleParameter(name, val));
-        public OracleParameter Add(string name, OracleDbType dbType) => Add(new OracleParameter(name, dbType));
         public OracleParameter Add(string name, OracleDbType dbType, ParameterDirection direction) => Add(new OracleParameter(name, dbType, direction));
         public OracleParameter Add(string name, OracleDbType dbType, object val, ParameterDirection dir) => Add(new OracleParameter(name, dbType, val, dir));
-        public OracleParameter Add(string name, OracleDbType dbType, int size) => Add(new OracleParameter(name, dbType, size));
-        public OracleParameter Add(string name, OracleDbType dbType, int size, object val, ParameterDirection dir) => Add(new OracleParameter(name, dbType, size, val, dir));
 
         public new OracleParameter this[int index] { get => list[index]; set => list[index] = value; }
         public new OracleParameter this[string parameterName] { get => list[IndexOrThrow(parameterName)]; set => list[IndexOrThrow(parameterName)] = value; }

@@ -15,7 +15,6 @@ namespace Oracle.ManagedDataAccess.Client
         internal OracleDependency Dependency;
 
         public OracleCommand() { }
-        public OracleCommand(string cmdText) { CommandText = cmdText; }
         public OracleCommand(string cmdText, OracleConnection conn) { CommandText = cmdText; Connection = conn; }
 
         public override string CommandText { get; set; } = "";

@@ -38,9 +38,7 @@ namespace Oracle.ManagedDataAccess.Types
     public sealed class OracleObjectMappingAttribute : Attribute
     {
         public OracleObjectMappingAttribute(string attrName) { AttributeName = attrName; }
-        public OracleObjectMappingAttribute(int attrIndex) { AttributeIndex = attrIndex; }
         public string AttributeName { get; }
-        public int AttributeIndex { get; } = -1;
     }
 
     /// <summary>Reads and writes the attributes of an object value handed to IOracleCustomType.</summary>
@@ -49,10 +47,7 @@ namespace Oracle.ManagedDataAccess.Types
         private OracleUdt() { }
 
         public static object GetValue(OracleConnection con, object udt, string attrName) => Obj(udt).Get(attrName);
-        public static object GetValue(OracleConnection con, object udt, int attrIndex) => Obj(udt).Get(Obj(udt).Type.Attributes[attrIndex].Name);
         public static void SetValue(OracleConnection con, object udt, string attrName, object value) => Obj(udt).Set(attrName, value);
-        public static void SetValue(OracleConnection con, object udt, int attrIndex, object value) => Obj(udt).Set(Obj(udt).Type.Attributes[attrIndex].Name, value);
-        public static bool IsDBNull(OracleConnection con, object udt, string attrName) => Obj(udt).Get(attrName) == null;
 
         private static UdtValue Obj(object udt) => udt as UdtValue ?? throw new ArgumentException("Not an Oracle object value", nameof(udt));
     }

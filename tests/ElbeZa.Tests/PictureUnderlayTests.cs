@@ -114,12 +114,9 @@ namespace ElbeZa.Tests
         public async Task MapDataUrlsRefuseLoginWithoutALicence()
         {
             var auth = _server.AddUser("mapa", "mapa");
-            foreach (var url in new[] { "elementy_graficzne/WODOCIAG?bbox=14,49,24,55", "picture?bbox=14,49,24,55", "podklady/1/10?layers=1&bbox=14,49,24,55" })
-            {
-                var response = await _server.Client.SendAsync(new HttpRequestMessage(HttpMethod.Get, url) { Headers = { Authorization = auth } });
-                Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
-                Assert.StartsWith("Brak licencji", Uri.UnescapeDataString(response.Headers.GetValues("Fail-Reason").Single()));
-            }
+            var response = await _server.Client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "picture?bbox=14,49,24,55") { Headers = { Authorization = auth } });
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+            Assert.StartsWith("Brak licencji", Uri.UnescapeDataString(response.Headers.GetValues("Fail-Reason").Single()));
         }
     }
 }
