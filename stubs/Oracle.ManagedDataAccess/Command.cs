@@ -65,7 +65,7 @@ namespace Oracle.ManagedDataAccess.Client
             using var cmd = Prepare(out var into);
             try
             {
-                if (PlSql(cmd) is int blockResult) return blockResult;
+                PlSql(cmd);
                 int rows;
                 if (into.Count == 0)
                     rows = cmd.ExecuteNonQuery();
@@ -92,7 +92,7 @@ namespace Oracle.ManagedDataAccess.Client
                 throw new InvalidOperationException("Connection must be open for this operation");
             if (CommandType == CommandType.StoredProcedure)
                 throw OracleException.NotDeclared(CommandText.Trim());
-            var t = SqlTranslator.Translate(CommandType == CommandType.TableDirect ? "select * from " + CommandText : CommandText, BindByName);
+            var t = SqlTranslator.Translate(CommandText, BindByName);
             var cmd = Connection.Sqlite.CreateCommand();
             cmd.CommandText = t.Sql;
             cmd.Transaction = (Transaction ?? Connection.Current)?.Sqlite;
@@ -110,25 +110,12 @@ namespace Oracle.ManagedDataAccess.Client
 
         private static readonly Regex block = new(@"^\s*(?:declare\b.*?)?\bbegin\b(?<body>.*)\bend\s*;\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
 
-        /// <summary>An anonymous PL/SQL block: its DML statements run in order; a procedure call fails, since no schema here defines procedures.</summary>
-        private int? PlSql(SqliteCommand cmd)
+        /// <summary>An anonymous PL/SQL block calls a procedure, and no schema here defines one: it fails as Oracle does.</summary>
+        private static void PlSql(SqliteCommand cmd)
         {
             var m = block.Match(cmd.CommandText);
-            if (!m.Success) return null;
-            int rows = 0;
-            foreach (var stmt in SqlTranslator.SplitStatements(m.Groups["body"].Value))
-            {
-                var word = Regex.Match(stmt, @"^[\w.$#]+").Value;
-                if (word.Equals("null", StringComparison.OrdinalIgnoreCase)) continue;
-                if (!Regex.IsMatch(word, "^(insert|update|delete)$", RegexOptions.IgnoreCase)) throw OracleException.NotDeclared(word.Replace("__", "."));
-                using var part = cmd.Connection.CreateCommand();
-                part.CommandText = stmt;
-                part.Transaction = cmd.Transaction;
-                foreach (SqliteParameter p in cmd.Parameters)
-                    if (stmt.Contains(p.ParameterName, StringComparison.OrdinalIgnoreCase)) part.Parameters.AddWithValue(p.ParameterName, p.Value);
-                rows += part.ExecuteNonQuery();
-            }
-            return -1;
+            if (m.Success)
+                throw OracleException.NotDeclared(Regex.Match(m.Groups["body"].Value.Trim(), @"^[\w.$#]+").Value.Replace("__", "."));
         }
     }
 

@@ -1,6 +1,5 @@
 // Stand-in for Oracle's managed client and server (Oracle.ManagedDataAccess), handing statements to SQLite.
 // Rewrites the Oracle forms SQLite lacks into SQLite's own; string literals are set aside first so no rule touches them.
-using System.Text;
 using System.Text.RegularExpressions;
 
 namespace Oracle.ManagedDataAccess.Client
@@ -120,21 +119,6 @@ namespace Oracle.ManagedDataAccess.Client
             return $"with recursive __H as (select {alias}.*, 1 as LEVEL, {key} as __PATH from {table} {alias} where {start} " +
                    $"union all select {alias}.*, __H.LEVEL + 1, __H.__PATH || char(1) || {key} from {table} {alias} join __H on {childCol} = __H.{parentCol}) " +
                    $"select {m.Groups["distinct"].Value}{m.Groups["cols"].Value} from __H {alias}" + (m.Groups["where"].Success ? " where " + m.Groups["where"].Value : "") + " order by " + order;
-        }
-
-        /// <summary>Statements of a PL/SQL block body, split on ';' outside string literals.</summary>
-        public static List<string> SplitStatements(string body)
-        {
-            var list = new List<string>();
-            var sb = new StringBuilder();
-            bool quoted = false;
-            foreach (char c in body)
-            {
-                if (c == '\'') quoted = !quoted;
-                if (c == ';' && !quoted) { list.Add(sb.ToString().Trim()); sb.Clear(); } else sb.Append(c);
-            }
-            list.Add(sb.ToString().Trim());
-            return list.Where(x => x.Length > 0).ToList();
         }
     }
 }
