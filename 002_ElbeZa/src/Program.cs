@@ -38,6 +38,8 @@ namespace ElbeZa
                             services.AddAuthentication("BasicAuthentication")
                                 .AddScheme<AuthenticationSchemeOptions, BasicAuthenticationHandler>("BasicAuthentication", null);
                             services.AddHttpContextAccessor();
+                            // Only for IHubContext<NotificationHub>: no hub route is mapped, so the messages reach no client.
+                            services.AddSignalR();
 
                             services.AddSingleton(appSettings);
                             services.AddSingleton<IConfigurationService, ConfigurationService>();
@@ -55,11 +57,18 @@ namespace ElbeZa
                             services.AddSingleton<IAppConfigService, AppConfigService>();
                             services.AddSingleton<IPictureService, PictureService>();
                             services.AddSingleton<IUnderlayService, UnderlayService>();
+                            services.AddSingleton<ILoggerService, LoggerService>();
+                            services.AddSingleton<IAdmSessionService, AdmSessionService>();
+                            services.AddSingleton<INotificationService, NotificationService>();
                         })
                         .Configure(app =>
                         {
-                            // The licence is read once, at start.
+                            // The licence is read at start; a notification of type 4 reads it again.
                             app.ApplicationServices.GetRequiredService<IDBService>().ReadAdmLicence();
+                            var configurationService = app.ApplicationServices.GetRequiredService<IConfigurationService>();
+                            app.ApplicationServices.GetRequiredService<ILoggerService>().EnableLogger(configurationService.GetLogging(), configurationService.GetLoggingLimit());
+                            // Registers the change notification on REST_NOTIFICATION.
+                            app.ApplicationServices.GetRequiredService<INotificationService>();
                             app.UseRouting();
                             app.UseAuthentication();
                             app.UseAuthorization();
