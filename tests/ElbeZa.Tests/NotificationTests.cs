@@ -17,7 +17,7 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
-        public async Task ARestartNotificationClearsTheCachedPassportTypesAndOldNotificationsAreDeleted()
+        public async Task ARestartNotificationClearsTheCachedPassportTypesAndOldNotificationsAreDeletedAndAnEmptiedTableStillNotifies()
         {
             var db = _server.Services.GetRequiredService<IDBService>();
             var auth = _server.AddUser("b9", "b9");
@@ -39,6 +39,14 @@ namespace ElbeZa.Tests
             while (!await Listed() && DateTime.Now < deadline) await Task.Delay(100);
             Assert.True(await Listed());
             Assert.Equal(new[] { 9 }, db.ExecuteQuery("select NOTIFICATION_TYPE from REST_NOTIFICATION").Select(row => Convert.ToInt32(row["NOTIFICATION_TYPE"])));
+
+            // After every row is deleted, a new row is still handled.
+            db.ExecuteNonQuery("update FAST_PASSPORT_TYPE set NAME = 'B9_INNY' where ID = 91");
+            db.ExecuteNonQuery("delete from REST_NOTIFICATION");
+            db.ExecuteNonQuery("insert into REST_NOTIFICATION (NOTIFICATION_TYPE, NOTIFICATION_DATE) values (9, SYSDATE)");
+            deadline = DateTime.Now.AddSeconds(10);
+            while (await Listed() && DateTime.Now < deadline) await Task.Delay(100);
+            Assert.False(await Listed());
         }
     }
 }

@@ -18,8 +18,9 @@ create table ADM_LICENCJA (KEY_REST VARCHAR2(4000), DATA_REST CLOB);
 
 -- stored queries read by REST.GETRESTINFO(NAME) (StoredSQL); must stay empty here
 create table REST_INFO (NAME VARCHAR2(100) primary key, VALUE CLOB);
--- change notifications (NotificationService)
-create table REST_NOTIFICATION (SESSION_ID NUMBER, SCHEMAELEMENT_IDS VARCHAR2(4000), NOTIFICATION_TYPE NUMBER, NOTIFICATION_DATE DATE);
+-- change notifications (NotificationService); autoincrement: a deleted row's ROWID is never given again,
+-- so each insert is new to the stand-in's change notification
+create table REST_NOTIFICATION (ID integer primary key autoincrement, SESSION_ID NUMBER, SCHEMAELEMENT_IDS VARCHAR2(4000), NOTIFICATION_TYPE NUMBER, NOTIFICATION_DATE DATE);
 
 -- configuration, schemas and views (QueryService, PaintTemplateService, ViewService, UnderlayService)
 create table FAST_XML (CONFIG_TYPE VARCHAR2(50), CONFIG_BODY CLOB);
