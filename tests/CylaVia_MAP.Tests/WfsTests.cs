@@ -114,6 +114,7 @@ namespace CylaVia_MAP.Tests
         [InlineData("wfs?REQUEST=GetFeature&TYPENAMES=ROADS&SRSNAME=epsg:9999&BBOX=1,2,3,4", 400)]
         [InlineData("wfs?REQUEST=GetFeature&TYPENAMES=ROADS&BBOX=1,2,3", 400)]
         [InlineData("wfs?REQUEST=GetFeature&BBOX=1,2,3,4", 400)]
+        [InlineData("wfs?REQUEST=GetFeature&TYPENAMES=ROADS&FILTER=<fes:Filter", 400)]
         [InlineData("wfs_json/paszporty/ROADS?srsname=EPSG:4326&bbox=1,2,3,4", 501)]
         [InlineData("wfs_json/paszporty/ROADS/11?srsname=EPSG:2180", 501)]
         [InlineData("wfs_json/paszporty/ROADS?srsname=EPSG:3857&bbox=1,2,3", 400)]

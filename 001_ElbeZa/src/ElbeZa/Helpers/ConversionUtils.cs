@@ -252,30 +252,36 @@ public static class ConversionUtils
         rightBottom = new PointD();
         if (string.IsNullOrEmpty(filter)) return false;
 
-        var xml = XElement.Parse(filter);
-        var lowerCorner = xml.Descendants().FirstOrDefault(e => e.Name.LocalName.ToLower() == "lowercorner");
-        var upperCorner = xml.Descendants().FirstOrDefault(e => e.Name.LocalName.ToLower() == "uppercorner");
-        if (lowerCorner == null || upperCorner == null) return false;
-
-        // The corners must have exactly two values separated by one space; more dimensions or
-        // repeated spaces make the method return false.
-        var coordLt = lowerCorner.Value.Split(' ');
-        var coordGb = upperCorner.Value.Split(' ');
-        if (coordLt.Length != 2 || coordGb.Length != 2) return false;
-        
-        // lowerCorner goes into leftTop and upperCorner into rightBottom as given, without the
-        // min/max ordering that BboxStringToRect applies.
-        leftTop.X = Convert.ToDouble(coordLt[0], CultureInfo.InvariantCulture);
-        leftTop.Y = Convert.ToDouble(coordLt[1], CultureInfo.InvariantCulture);
-        rightBottom.X = Convert.ToDouble(coordGb[0], CultureInfo.InvariantCulture);
-        rightBottom.Y = Convert.ToDouble(coordGb[1], CultureInfo.InvariantCulture);
-
-        if (EPSGTreatsAsNorthingEasting(epsg))
+        try
         {
-            ChangeAxisOrientation(ref leftTop);
-            ChangeAxisOrientation(ref rightBottom);
+            var xml = XElement.Parse(filter);
+            var lowerCorner = xml.Descendants().FirstOrDefault(e => e.Name.LocalName.ToLower() == "lowercorner");
+            var upperCorner = xml.Descendants().FirstOrDefault(e => e.Name.LocalName.ToLower() == "uppercorner");
+            if (lowerCorner == null || upperCorner == null) return false;
+
+            // The corners must have exactly two values separated by one space; more dimensions or
+            // repeated spaces make the method return false.
+            var coordLt = lowerCorner.Value.Split(' ');
+            var coordGb = upperCorner.Value.Split(' ');
+            if (coordLt.Length != 2 || coordGb.Length != 2) return false;
+        
+            // lowerCorner goes into leftTop and upperCorner into rightBottom as given, without the
+            // min/max ordering that BboxStringToRect applies.
+            leftTop.X = Convert.ToDouble(coordLt[0], CultureInfo.InvariantCulture);
+            leftTop.Y = Convert.ToDouble(coordLt[1], CultureInfo.InvariantCulture);
+            rightBottom.X = Convert.ToDouble(coordGb[0], CultureInfo.InvariantCulture);
+            rightBottom.Y = Convert.ToDouble(coordGb[1], CultureInfo.InvariantCulture);
+
+            if (EPSGTreatsAsNorthingEasting(epsg))
+            {
+                ChangeAxisOrientation(ref leftTop);
+                ChangeAxisOrientation(ref rightBottom);
+            }
         }
-            
+        catch
+        {
+            return false;
+        }
         return true;
     }
 
