@@ -65,6 +65,15 @@ namespace CylaVia_MAP.Tests
         }
 
         [Fact]
+        public async Task GetByIdKeepsTheElementWhenTheOtherGraphicFieldsComeAsNull()
+        {
+            // the road as a serializer that writes null values gives it
+            _map.Rest["/elementy_graficzne/ROADS/11"] = "[" + WfsTests.Road[..^1] + @", ""graphic_ellipse"": null, ""graphic_line"": null, ""graphic_point"": null}]";
+
+            AssertRoad(await Feature(await _map.Client.GetAsync("wfs_json/paszporty/ROADS/11?srsname=EPSG:3857")));
+        }
+
+        [Fact]
         public async Task PostSendsTheGeometryAndGivesTheNewElement()
         {
             _map.Rest["/elementy_graficzne/ROADS"] = WfsTests.Road;

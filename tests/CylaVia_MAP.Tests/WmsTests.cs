@@ -67,6 +67,35 @@ namespace CylaVia_MAP.Tests
         }
 
         [Fact]
+        public async Task GetMapReadsVectorSymbolsWithListsWrittenAsNull()
+        {
+            // VectorSymbolService reads the symbols once, on the first map that needs them: a server of its own
+            using var map = new MapServer();
+            map.Rest["/shared_data/wms/graphic_elements"] = @"[{""id"": 3, ""typ"": ""ROADS"", ""nr"": ""3"", ""has_child"": false, ""graphic_vector_symbol"": {""id"": 12, ""nr_warstwy"": 1,
+                ""id_symbolu_wektorowego"": 5, ""skala_symbolu"": 1.0, ""atrybuty_graficzne"": {""obrot"": 0}, ""wspolrzedne"": [{""x"": 19.5, ""y"": 50.2}]}}]";
+            // the blue line of GetMapDrawsTheLayersElementsInTheirColours, the other lists written as null
+            map.Rest["/shared_data/vector_symbols"] = @"[{""id"": 5, ""name"": ""kreska"", ""graphic_symbol"": null, ""graphic_polyline"": [{""id"": -1, ""nr_warstwy"": -1, ""zamkniecie"": false,
+                ""atrybuty_graficzne"": {""kolor"": ""0000FF"", ""styl_linii"": 0, ""grubosc_linii"": 3}, ""wspolrzedne"": [{""x"": -20000, ""y"": 0}, {""x"": 20000, ""y"": 0}]}], ""graphic_text"": null}]";
+
+            var response = await map.Client.GetAsync("wms?REQUEST=GetMap&LAYERS=ROADS&WIDTH=100&HEIGHT=100&CRS=EPSG:4326&BBOX=50,19,51,20");
+
+            Assert.Equal(200, (int)response.StatusCode);
+            Assert.Equal(SKColors.Blue, SKBitmap.Decode(await response.Content.ReadAsByteArrayAsync()).GetPixel(35, 80));
+        }
+
+        [Fact]
+        public async Task GetMapOfAStripAlongTheEquatorAnswers()
+        {
+            _map.Rest["/shared_data/wms/graphic_elements"] = "[]";
+
+            // both corners on the equator
+            var response = await _map.Client.GetAsync("wms?REQUEST=GetMap&LAYERS=ROADS&WIDTH=100&HEIGHT=100&CRS=EPSG:4326&BBOX=0,19,0,20",
+                new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token);
+
+            Assert.Equal(200, (int)response.StatusCode);
+        }
+
+        [Fact]
         public async Task UnderlayDrawsTheSchemaElementsOfTheLayers()
         {
             // wkt in the underlay's units (degrees * 5000000): a red line at 50.5 N and a polygon with the default colour.

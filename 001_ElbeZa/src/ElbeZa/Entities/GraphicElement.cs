@@ -78,7 +78,7 @@ namespace ElbeZa.Entities
                     lineWidth = defaultTemplateParams.LineWidth;
                 // zmiana FillColor następuje, tylko w przypadku gdy obiekt ma ustawiony swój FillColor
                 // w przeciwnym przypadku jest ustawiany jako NULL
-                if ((defaultAttributes & 8) != 0)
+                if ((defaultAttributes & 8) != 0 && (attributes & 1) != 0)
                     fillColor = defaultTemplateParams.FillColor;
                 // Rotation is switched by bit 8 of attributes, not defaultAttributes, unlike the
                 // other overrides.

@@ -189,7 +189,8 @@ namespace ElbeZa.Entities
 
         private void SetGraphicElement<T>(T graphicElement) where T : GraphicElement
         {
-            GraphicElement = graphicElement;
+            if (graphicElement != null || GraphicElement is T)
+                GraphicElement = graphicElement;
         }
     }
 }

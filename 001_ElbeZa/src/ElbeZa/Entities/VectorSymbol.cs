@@ -103,7 +103,7 @@ namespace ElbeZa.Entities
                     graphicElement = new GraphicArc(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
                     break;
                 case 5:
-                    graphicElement = new GraphicPolyline(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
+                    graphicElement = new GraphicLine(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
                     break;
                 case 6:
                     graphicElement = new GraphicText(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
@@ -124,7 +124,8 @@ namespace ElbeZa.Entities
 
         private void SetGraphicElementList<T>(List<T> graphicElementList) where T : GraphicElement
         {
-            GraphicElementList.AddRange(graphicElementList);
+            if (graphicElementList != null)
+                GraphicElementList.AddRange(graphicElementList);
         }
     }
 }

@@ -284,14 +284,15 @@ namespace ElbeZa.Helpers
 
         /// <summary>
         /// Pads the read to a fixed-width field by skipping the remaining bytes. The skip is
-        /// measured on the escaped string length, not on the bytes read.
+        /// measured on the bytes read, that is on the string before it was escaped.
         /// </summary>
         public static string ReadStringEx(BinaryReader reader, int Length)
         {
             string result = ReadStringEx(reader);
-            if (result.Length < Length)
+            int length = WebUtility.HtmlDecode(result).Length;
+            if (length < Length)
             {
-                byte[] data = reader.ReadBytes(Length - result.Length);
+                byte[] data = reader.ReadBytes(Length - length);
             }
             return result;
         }
@@ -436,7 +437,8 @@ namespace ElbeZa.Helpers
                 double SinAlpha = F * G * SinL / sinSigma;
                 CosAlpha2 = 1d - SinAlpha * SinAlpha;
 
-                Cos2SigmaM = cosSigma - 2d * BF * CG / CosAlpha2;
+                // Both points on the equator give CosAlpha2 = 0, where Cos2SigmaM is 0.
+                Cos2SigmaM = CosAlpha2 != 0d ? cosSigma - 2d * BF * CG / CosAlpha2 : 0d;
 
                 double C4B = 0.00020955066654848088d * CosAlpha2 * (4d + U4B * (4d - 3d * CosAlpha2));
 
@@ -452,10 +454,10 @@ namespace ElbeZa.Helpers
             double a = 1 + SquaredDivision * (4096d + Squared * (-768d + Squared * (320d - 175 * Squared)));
 
             SquaredDivision = Squared / 1024d;
-            double b = SquaredDivision * (256 + Squared * (-128 + Squared * (-128 + Squared * (74 - 47 * Squared))));
+            double b = SquaredDivision * (256 + Squared * (-128 + Squared * (74 - 47 * Squared)));
 
             double Cos2Power = Cos2SigmaM * Cos2SigmaM;
-            double m = b * sinSigma * (Cos2SigmaM + b / 4d * (cosSigma * (-2d * Cos2Power) - b / 6d * Cos2SigmaM * (-3d + 4d * sinSigma * sinSigma) * (-3d + 4 * Cos2Power)));
+            double m = b * sinSigma * (Cos2SigmaM + b / 4d * (cosSigma * (-1d + 2d * Cos2Power) - b / 6d * Cos2SigmaM * (-3d + 4d * sinSigma * sinSigma) * (-3d + 4 * Cos2Power)));
 
             double Distance2 = A12 * a * (sigma - m);
 
