@@ -20,7 +20,7 @@ namespace CylaVia_MAP.Tests
             _map.Received.Clear();
         }
 
-        /// <summary>The url that reached the REST listener, its decimals rounded (the bbox passes through float).</summary>
+        /// <summary>The url that reached the REST listener, its decimals rounded.</summary>
         private string RestUrl() => Regex.Replace(_map.Received.Single().Url, @"\d+\.\d+",
             m => Math.Round(double.Parse(m.Value, CultureInfo.InvariantCulture), 4).ToString(CultureInfo.InvariantCulture));
 

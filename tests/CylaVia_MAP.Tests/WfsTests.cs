@@ -44,6 +44,7 @@ namespace CylaVia_MAP.Tests
             var xml = await Get("REQUEST=GetCapabilities");
 
             Assert.Equal(new[] { "ms:ROADS", "ms:WELLS" }, xml.Descendants(Wfs + "FeatureType").Elements(Wfs + "Name").Select(n => n.Value));
+            Assert.Equal("Drogi & ulice", xml.Descendants(Wfs + "FeatureType").Elements(Wfs + "Title").First().Value);
         }
 
         [Fact]
@@ -67,6 +68,16 @@ namespace CylaVia_MAP.Tests
             var xs = outline.Where((v, i) => i % 2 == 0).ToList();
             var ys = outline.Where((v, i) => i % 2 == 1).ToList();
             Assert.Equal(new[] { 2192993.97, 6568397.78, 2204125.92, 6585992.0 }, new[] { xs.Min(), ys.Min(), xs.Max(), ys.Max() }.Select(v => Math.Round(v, 2)));
+            Assert.Equal("2", xml.Root.Attribute("numberReturned").Value);
+        }
+
+        [Fact]
+        public async Task GetFeatureKeepsAPassportWithoutGraphicElement()
+        {
+            _map.Rest["/shared_data/wfs/graphic_elements"] = "[" + Road + @", {""id"": 7, ""typ"": ""ROADS"", ""details"": ""[]""}]";
+
+            var xml = await Get("REQUEST=GetFeature&TYPENAMES=ms:ROADS&STARTINDEX=0&COUNT=10");
+
             Assert.Equal("2", xml.Root.Attribute("numberReturned").Value);
         }
 
@@ -99,14 +110,15 @@ namespace CylaVia_MAP.Tests
         public async Task DescribeFeatureTypeGivesTheSchemaOfTheType()
         {
             _map.Rest["/shared_data/passport_types"] = WmsTests.PassportTypes;
-            _map.Rest["/shared_data/wfs/graphic_elements/describe"] = @"[{""id"": 1, ""nazwa"": ""Rok budowy""}, {""id"": 2, ""nazwa"": ""Głębokość""}]";
+            _map.Rest["/shared_data/wfs/graphic_elements/describe"] = @"[{""id"": 1, ""nazwa"": ""Rok budowy""}, {""id"": 1, ""nazwa"": ""Szerokość & pas""}, {""id"": 2, ""nazwa"": ""Głębokość""}]";
 
             var xml = await Get("REQUEST=DescribeFeatureType&TYPENAMES=ms:ROADS");
 
             Assert.Equal("/shared_data/wfs/graphic_elements/describe?layers=ROADS", _map.Received.Last().Url);
             Assert.Equal("ms:ROADSType", xml.Root.Element(Xs + "element").Attribute("type").Value);
-            Assert.Equal(new[] { "msGeometry", "Typ_paszportu", "Numer_paszportu", "Nazwa_paszportu", "Rok_budowy" },
+            Assert.Equal(new[] { "msGeometry", "Typ_paszportu", "Numer_paszportu", "Nazwa_paszportu", "Rok_budowy", "Szerokosc__pas" },
                 xml.Root.Element(Xs + "complexType").Descendants(Xs + "element").Select(e => e.Attribute("name").Value));
+            Assert.Equal(new[] { "Rok budowy", "Szerokość & pas" }, xml.Root.Element(Xs + "complexType").Descendants(Xs + "documentation").Select(d => d.Value));
         }
 
         [Theory]

@@ -30,7 +30,7 @@ namespace CylaVia_MAP.Controllers
         {
             // Only EPSG:3857 is accepted, in any letter case. Any other system gets 501 Not
             // Implemented.
-            if (!srsname.Equals("EPSG:3857", StringComparison.OrdinalIgnoreCase))
+            if (!"EPSG:3857".Equals(srsname, StringComparison.OrdinalIgnoreCase))
             {
                 throw new HttpResponseException("Nieobsługiwany układ współrzędnych: " + srsname, HttpStatusCode.NotImplemented);
             }
@@ -51,7 +51,7 @@ namespace CylaVia_MAP.Controllers
         public IActionResult Get(string nazwa_typu, int id, [FromQuery]int? viewId, [FromQuery, BindRequired]string srsname)
         {
             // A single object needs no area, but SRSNAME is still checked.
-            if (!srsname.Equals("EPSG:3857", StringComparison.OrdinalIgnoreCase))
+            if (!"EPSG:3857".Equals(srsname, StringComparison.OrdinalIgnoreCase))
             {
                 throw new HttpResponseException("Nieobsługiwany układ współrzędnych: " + srsname, HttpStatusCode.NotImplemented);
             }

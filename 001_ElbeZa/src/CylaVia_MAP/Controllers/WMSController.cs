@@ -84,10 +84,10 @@ namespace CylaVia_MAP.Controllers
 
             string authorization = (string)this.Request.Headers["Authorization"];
 
-            SKBitmap result = _wmsService.GetWms(layers, width, height, leftTop, rightBottom, authorization);
+            using SKBitmap result = _wmsService.GetWms(layers, width, height, leftTop, rightBottom, authorization);
 
-            SKImage image = SKImage.FromBitmap(result);
-            var pngStream = image.Encode(SKEncodedImageFormat.Png, 100).AsStream();
+            using SKImage image = SKImage.FromBitmap(result);
+            var pngStream = image.Encode(SKEncodedImageFormat.Png, 100).AsStream(true);
             return File(pngStream, "image/png");
         }
     }

@@ -67,10 +67,10 @@ namespace CylaVia_MAP.Controllers
 
             string authorization = (string)this.Request.Headers["Authorization"];
 
-            SKBitmap result = _wmsUnderlayService.GetWmsUnderlay(id, layerIds, width, height, level, geographicBBox, leftTop, rightBottom, authorization);
+            using SKBitmap result = _wmsUnderlayService.GetWmsUnderlay(id, layerIds, width, height, level, geographicBBox, leftTop, rightBottom, authorization);
 
-            SKImage image = SKImage.FromBitmap(result);
-            var stream = image.Encode(SKEncodedImageFormat.Png, 100).AsStream();
+            using SKImage image = SKImage.FromBitmap(result);
+            var stream = image.Encode(SKEncodedImageFormat.Png, 100).AsStream(true);
             return File(stream, "image/png");
         }
     }

@@ -76,10 +76,10 @@ namespace CylaVia_MAP.Helpers
             string[] splitted = bbox.Split(',');
             if (splitted.Length == 4)
             {
-                leftTop.X = Math.Min(Convert.ToSingle(splitted[0], CultureInfo.InvariantCulture), Convert.ToSingle(splitted[2], CultureInfo.InvariantCulture));
-                leftTop.Y = Math.Max(Convert.ToSingle(splitted[1], CultureInfo.InvariantCulture), Convert.ToSingle(splitted[3], CultureInfo.InvariantCulture));
-                rightBottom.X = Math.Max(Convert.ToSingle(splitted[0], CultureInfo.InvariantCulture), Convert.ToSingle(splitted[2], CultureInfo.InvariantCulture));
-                rightBottom.Y = Math.Min(Convert.ToSingle(splitted[1], CultureInfo.InvariantCulture), Convert.ToSingle(splitted[3], CultureInfo.InvariantCulture));
+                leftTop.X = Math.Min(Convert.ToDouble(splitted[0], CultureInfo.InvariantCulture), Convert.ToDouble(splitted[2], CultureInfo.InvariantCulture));
+                leftTop.Y = Math.Max(Convert.ToDouble(splitted[1], CultureInfo.InvariantCulture), Convert.ToDouble(splitted[3], CultureInfo.InvariantCulture));
+                rightBottom.X = Math.Max(Convert.ToDouble(splitted[0], CultureInfo.InvariantCulture), Convert.ToDouble(splitted[2], CultureInfo.InvariantCulture));
+                rightBottom.Y = Math.Min(Convert.ToDouble(splitted[1], CultureInfo.InvariantCulture), Convert.ToDouble(splitted[3], CultureInfo.InvariantCulture));
                 leftTop = ConversionUtils.WebMercatorToLonLatPoint(leftTop);
                 rightBottom = ConversionUtils.WebMercatorToLonLatPoint(rightBottom);
                 if (leftTop.X < -180 || rightBottom.X > 180 || rightBottom.Y < -90 || leftTop.Y > 90)

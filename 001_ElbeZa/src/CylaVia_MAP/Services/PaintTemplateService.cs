@@ -165,7 +165,7 @@ namespace CylaVia_MAP.Services
                     );
                     if (templateParamListTmp2.Count > 0)
                     {
-                        templateParamListTmp2.Sort((TemplateParams a, TemplateParams b) => (int)a.ScaleFrom - (int)b.ScaleFrom);
+                        templateParamListTmp2.Sort((TemplateParams a, TemplateParams b) => (int)b.ScaleFrom - (int)a.ScaleFrom);
                         foundTemplateParams = templateParamListTmp2[0];
                     }
                 }

@@ -124,6 +124,7 @@ namespace CylaVia_MAP.Services
             Bbox resultBbox = new(double.MaxValue, double.MinValue, double.MinValue, double.MaxValue);
             passports.ForEach(passport =>
             {
+                if (passport.GraphicElement == null) return;
                 resultBbox.Left = Math.Min(resultBbox.Left, passport.GraphicElement.GetBbox().Left);
                 resultBbox.Top = Math.Max(resultBbox.Top, passport.GraphicElement.GetBbox().Top);
                 resultBbox.Right = Math.Max(resultBbox.Right, passport.GraphicElement.GetBbox().Right);
@@ -134,11 +135,10 @@ namespace CylaVia_MAP.Services
             var content = System.IO.File.ReadAllText(filePath);
 
             // Template arguments, in order: DescribeFeatureType URL with XML-escaped ampersands,
-            // timestamp, numberMatched, numberReturned, envelope and members. The timestamp reads
-            // the clock twice, so date and time can straddle midnight.
+            // timestamp, numberMatched, numberReturned, envelope and members.
             content = string.Format(content,
                 $"{request.Scheme}://{request.Host}{request.PathBase}{request.Path}?SERVICE=WFS&amp;VERSION=2.0.0&amp;REQUEST=DescribeFeatureType&amp;TYPENAME={Uri.EscapeDataString(typenames)}&amp;OUTPUTFORMAT=application%2Fgml%2Bxml%3B%20version%3D3.2",
-                DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.ToString("HH:mm:ss"),
+                DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss"),
                 "unknown",
                 passports.Count.ToString(),
                 GetBoundedBy(epsgCode, resultBbox, "wfs"),
@@ -169,7 +169,7 @@ namespace CylaVia_MAP.Services
 
             content = string.Format(content,
                 $"{request.Scheme}://{request.Host}{request.PathBase}{request.Path}?SERVICE=WFS&amp;VERSION=2.0.0&amp;REQUEST=DescribeFeatureType&amp;TYPENAME={Uri.EscapeDataString(typenames)}&amp;OUTPUTFORMAT=application%2Fgml%2Bxml%3B%20version%3D3.2",
-                DateTime.Now.ToString("yyyy-MM-dd") + "T" + DateTime.Now.ToString("HH:mm:ss"),
+                DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss"),
                 numberOfFeatures, 0, "", "");
 
             return content;
@@ -198,7 +198,7 @@ namespace CylaVia_MAP.Services
             {
                 result.Add("<FeatureType>");
                 result.Add($"<Name>ms:{passportTypeEx.PassportType.Name}</Name>");
-                result.Add($"<Title>{passportTypeEx.PassportType.DescriptionPl}</Title>");
+                result.Add($"<Title>{ConversionUtils.EncodeXml(passportTypeEx.PassportType.DescriptionPl)}</Title>");
                 result.Add("<DefaultCRS>urn:ogc:def:crs:EPSG::4326</DefaultCRS>");
 
                 epsgCodeList.ForEach(epsgCode =>
@@ -303,7 +303,7 @@ namespace CylaVia_MAP.Services
                 details.FindAll(detail => detail.Id == passportTypeEx.PassportType.Id).ForEach(detail =>
                 {
                     result.Add($"<element name=\"{NormalizeXmlTagName(detail.Name)}\" minOccurs=\"0\" type=\"string\">");
-                    result.Add($"<annotation><documentation>{detail.Name}</documentation></annotation>");
+                    result.Add($"<annotation><documentation>{ConversionUtils.EncodeXml(detail.Name)}</documentation></annotation>");
                     result.Add("</element>");
                 });
 

@@ -59,10 +59,11 @@ namespace CylaVia_MAP.Services
             double scale = geoSize / displaySize;
 
             SkiaSharp.SKBitmap bitmap = new SkiaSharp.SKBitmap(width, height, false);
-            SkiaSharp.SKCanvas canvas = new SkiaSharp.SKCanvas(bitmap);
+            using SkiaSharp.SKCanvas canvas = new SkiaSharp.SKCanvas(bitmap);
             canvas.Clear(SkiaSharp.SKColors.Transparent);
             passports.ForEach(passport =>
             {
+                if (passport.GraphicElement == null) return;
                 GeometryProperty geometryProperty = _paintTemplateService.GetGeometryProperty(passport, scale, _authorization);
                 DrawGraphicElement(
                     passport.GraphicElement,
@@ -132,7 +133,7 @@ namespace CylaVia_MAP.Services
             else if (graphicElement is GraphicLine || graphicElement is GraphicPolyline)
             {
                 bool closed = graphicElement is GraphicPolyline && (graphicElement as GraphicPolyline).Closed;
-                SkiaSharp.SKPath path = new SkiaSharp.SKPath();
+                using SkiaSharp.SKPath path = new SkiaSharp.SKPath();
                 path.AddPoly(points.ToArray(), closed);
                 if (closed && fillColor != SkiaSharp.SKColors.Transparent)
                 {
@@ -217,8 +218,8 @@ namespace CylaVia_MAP.Services
             {
                 result.Add("<Layer queryable=\"1\">");
                 result.Add("<Name>" + passportTypeEx.PassportType.Name + "</Name>");
-                result.Add("<Title>" + passportTypeEx.PassportType.DescriptionPl + "</Title>");
-                result.Add("<KeywordList><Keyword>" + passportTypeEx.PassportType.DescriptionPl + "</Keyword></KeywordList>");
+                result.Add("<Title>" + ConversionUtils.EncodeXml(passportTypeEx.PassportType.DescriptionPl) + "</Title>");
+                result.Add("<KeywordList><Keyword>" + ConversionUtils.EncodeXml(passportTypeEx.PassportType.DescriptionPl) + "</Keyword></KeywordList>");
                 result.Add(GetBoundingBox(passportTypeEx.Bbox));
                 result.Add("</Layer>");
             });

@@ -41,7 +41,7 @@ namespace CylaVia_MAP.Services
         {
             float zoomScale = (float)(1048576 * 2 / Math.Pow(2, zoomLevel));
             SkiaSharp.SKBitmap bitmap = new SkiaSharp.SKBitmap(width, height, false);
-            SkiaSharp.SKCanvas canvas = new SkiaSharp.SKCanvas(bitmap);
+            using SkiaSharp.SKCanvas canvas = new SkiaSharp.SKCanvas(bitmap);
             canvas.Clear(SkiaSharp.SKColors.Transparent);
             schemaElements.ForEach(item =>
             {
@@ -151,7 +151,7 @@ namespace CylaVia_MAP.Services
                         }
                         if (type.ToUpper() == "LINESTRING")
                         {
-                            SkiaSharp.SKPath path = new SkiaSharp.SKPath();
+                            using SkiaSharp.SKPath path = new SkiaSharp.SKPath();
                             path.AddPoly(points.ToArray(), false);
                             using (SkiaSharp.SKPaint skPaint = new SkiaSharp.SKPaint())
                             {
@@ -163,7 +163,7 @@ namespace CylaVia_MAP.Services
                         }
                         if (type.ToUpper() == "POLYGON")
                         {
-                            SkiaSharp.SKPath path = new SkiaSharp.SKPath();
+                            using SkiaSharp.SKPath path = new SkiaSharp.SKPath();
                             path.AddPoly(points.ToArray(), true);
                             using (SkiaSharp.SKPaint skPaint = new SkiaSharp.SKPaint())
                             {
