@@ -54,6 +54,21 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
+        public async Task AnUnexpectedFailureAnswers500WithItsMessageAlone()
+        {
+            var auth = _server.AddUser("awaria", "awaria");
+            _db.ExecuteNonQuery("alter table FAST_GRAPHIC_ELEMENT rename to FAST_GRAPHIC_ELEMENT_X");
+            try
+            {
+                var (status, body) = await Get(_server, "shared_data/passport_types", auth);
+                Assert.Equal(HttpStatusCode.InternalServerError, status);
+                Assert.StartsWith("ORA-00942: table or view does not exist", body);
+                Assert.DoesNotContain(" at ", body);
+            }
+            finally { _db.ExecuteNonQuery("alter table FAST_GRAPHIC_ELEMENT_X rename to FAST_GRAPHIC_ELEMENT"); }
+        }
+
+        [Fact]
         public async Task PaintTemplateIsNullWithoutADefaultConfigAndNeedsTheStoredQueryWithOne()
         {
             var auth = _server.AddUser("malarz", "farba");

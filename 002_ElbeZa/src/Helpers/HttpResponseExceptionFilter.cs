@@ -24,11 +24,9 @@ namespace ElbeZa.Helpers
             } 
             else if (context.Exception != null)
             {
-                string stackTrace = "";
-                if (context.Exception is not OwnException) stackTrace = Environment.NewLine + context.Exception.StackTrace;
                 context.Result = new ContentResult
                 {
-                    Content = Utils.ReadFullErrorMessage(context.Exception) + stackTrace,
+                    Content = Utils.ReadFullErrorMessage(context.Exception),
                     ContentType = "text/plain; charset=utf-8",
                     StatusCode = 500
                 };
