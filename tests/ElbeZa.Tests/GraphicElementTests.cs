@@ -3,6 +3,7 @@ using ElbeZa.Helpers;
 using ElbeZa.Repositories;
 using ElbeZa.Services;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace ElbeZa.Tests
@@ -61,6 +62,18 @@ namespace ElbeZa.Tests
             Assert.Equal((road, 2, false), (line.Id, line.LayerNr.Value, line.Closed));
             Assert.Equal(new[] { 19.5, 50.2, 19.6, 50.3 }, line.Coordinates.SelectMany(c => c.ToArray()));
             Assert.Equal(("FF0000", 3), (line.PaintProperty.Color, line.PaintProperty.LineWidth.Value));
+        }
+
+        [Fact]
+        public void APassportWithAPolylineKeepsItThroughItsJson()
+        {
+            int type = Type("ROWY");
+            int id = Element(type, 2, Line(19.5m));
+
+            var passport = _service.GetPassportByElementId("ROWY_LINESTRING", id, null);
+            var read = JsonConvert.DeserializeObject<Passport>(JsonConvert.SerializeObject(passport));
+
+            Assert.Equal(new[] { 19.5, 50.2, 19.6, 50.3 }, read.GraphicPolyline.Coordinates.SelectMany(c => c.ToArray()));
         }
 
         [Fact]

@@ -53,8 +53,8 @@ namespace ElbeZa.Entities
         public GraphicSymbol? GraphicSymbol
         {
             get { return GetGraphicElement<GraphicSymbol>(); }
-            // Setting any typed property replaces the shared element, so setting null here clears
-            // whatever graphic was stored, even one of another type.
+            // Setting a typed property replaces the shared element; setting null clears it only when
+            // the stored element is of that type, so a graphic of another type is kept.
             set { SetGraphicElement(value); }
         }
         [JsonProperty("graphic_vector_symbol")]
@@ -138,7 +138,8 @@ namespace ElbeZa.Entities
 
         private void SetGraphicElement<T>(T graphicElement) where T : GraphicElement
         {
-            GraphicElement = graphicElement;
+            if (graphicElement != null || GraphicElement is T)
+                GraphicElement = graphicElement;
         }
     }
 
