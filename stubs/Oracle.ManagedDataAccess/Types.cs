@@ -26,6 +26,9 @@ namespace Oracle.ManagedDataAccess.Types
         Array CreateStatusArray(int numElems);
     }
 
+    /// <summary>The null status of each element of a collection, in the array CreateStatusArray makes.</summary>
+    public enum OracleUdtStatus { NotNull, Null }
+
     /// <summary>Marks a factory class as the mapping of a database object or collection type.</summary>
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
     public sealed class OracleCustomTypeMappingAttribute : Attribute

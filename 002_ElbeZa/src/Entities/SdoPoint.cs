@@ -93,7 +93,7 @@ namespace ElbeZa.Entities
 
         public Array CreateStatusArray(int numElems)
         {
-            return new decimal[numElems];
+            return new OracleUdtStatus[numElems];
         }
     }
 
@@ -110,7 +110,7 @@ namespace ElbeZa.Entities
 
         public Array CreateStatusArray(int numElems)
         {
-            return new decimal[numElems];
+            return new OracleUdtStatus[numElems];
         }
     }
 }
