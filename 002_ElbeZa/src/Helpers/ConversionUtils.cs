@@ -118,7 +118,7 @@ namespace ElbeZa.Helpers
 
         public static string DelphiColorToHex(int color)
         {
-            var hexColor = color.ToString("X");
+            var hexColor = (color & 0xFFFFFF).ToString("X");
             while (hexColor.Length < 6)
                 hexColor = "0" + hexColor;
 
@@ -175,6 +175,7 @@ namespace ElbeZa.Helpers
                 {
                     ChangeAxisOrientation(ref leftTop);
                     ChangeAxisOrientation(ref rightBottom);
+                    (leftTop, rightBottom) = (rightBottom, leftTop);
                 }
                 return true;
             }
@@ -216,6 +217,8 @@ namespace ElbeZa.Helpers
                 ChangeAxisOrientation(ref leftTop);
                 ChangeAxisOrientation(ref rightBottom);
             }
+            // lowerCorner holds the bottom and upperCorner the top
+            (leftTop.Y, rightBottom.Y) = (rightBottom.Y, leftTop.Y);
             return true;
         }
 
@@ -300,10 +303,10 @@ namespace ElbeZa.Helpers
 
             try
             {
-                var spatialReferenceFrom = new SpatialReference(null);
+                using var spatialReferenceFrom = new SpatialReference(null);
                 spatialReferenceFrom.ImportFromEPSG(epsgCodeFrom);
 
-                var spatialReferenceTo = new SpatialReference(null);
+                using var spatialReferenceTo = new SpatialReference(null);
                 spatialReferenceTo.ImportFromEPSG(epsgCodeTo);
 
                 bool epsgCodeFromTreatsAsNorthingEasting = EPSGTreatsAsNorthingEasting(spatialReferenceFrom);
@@ -315,7 +318,7 @@ namespace ElbeZa.Helpers
                     xy = new double[] { pointFrom.Y, pointFrom.X };
                 }
 
-                var coordinateTransform = new CoordinateTransformation(spatialReferenceFrom, spatialReferenceTo);
+                using var coordinateTransform = new CoordinateTransformation(spatialReferenceFrom, spatialReferenceTo);
                 coordinateTransform.TransformPoint(xy);
 
                 pointTo.X = xy[0];
