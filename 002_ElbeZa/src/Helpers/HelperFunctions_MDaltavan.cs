@@ -340,10 +340,12 @@ namespace ElbeZa.Helpers
         {
             // Reads a field with a fixed width, then skips the rest of the field's bytes so the
             // reader lands on the next field.
+            long start = reader.BaseStream.Position;
             string result = ReadStringEx(reader);
-            if (result.Length < Length)
+            int read = (int)(reader.BaseStream.Position - start) - 1;
+            if (read < Length)
             {
-                byte[] trash = reader.ReadBytes(Length - result.Length);
+                byte[] trash = reader.ReadBytes(Length - read);
             }
             return result;
         }
@@ -484,6 +486,7 @@ namespace ElbeZa.Helpers
                 double num27 = num7 * num10;
                 double num28 = num9 * num8 * num25;
                 num14 = Math.Sqrt(num13 + (num27 - num28) * (num27 - num28));
+                if (num14 == 0) return 0; // the same point
                 num15 = num9 * num10 + num7 * num8 * num25;
                 num16 = Math.Atan2(num14, num15);
                 // Vincenty's inverse formula on an ellipsoid: iterate the longitude difference on
@@ -492,6 +495,7 @@ namespace ElbeZa.Helpers
                 double num29 = num7 * num8 * num24 / num14;
                 num17 = 1.0 - num29 * num29;
                 num18 = num15 - 2.0 * num9 * num10 / num17;
+                if (double.IsNaN(num18)) num18 = 0; // both points on the equator
                 double num30 = 0.00020955066654848088 * num17 * (4.0 + 0.003352810664775694 * (4.0 - 3.0 * num17));
                 delta = num12;
                 num12 = num11 + (1.0 - num30) * 0.003352810664775694 * num29 * (num16 + num30 * num14 * (num18 + num30 * num15 * (-1.0 + 2.0 * num18 * num18)));
@@ -502,9 +506,9 @@ namespace ElbeZa.Helpers
             // is in metres, scaled by the semi-minor axis.
             num19 = num17 * 272331606109.84375 / 40408299984659.16;
             num20 = 1.0 + num19 / 16384.0 * (4096.0 + num19 * (-768.0 + num19 * (320.0 - 175.0 * num19)));
-            num21 = num19 / 1024.0 * (256.0 + num19 * (-128.0 + num19 * (-128.0 + num19 * (74.0 - 47.0 * num19))));
+            num21 = num19 / 1024.0 * (256.0 + num19 * (-128.0 + num19 * (74.0 - 47.0 * num19)));
             num22 = num18 * num18;
-            num23 = num21 * num14 * (num18 + num21 / 4.0 * (num15 * (-2.0 * num22) - num21 / 6.0 * num18 * (-3.0 + 4.0 * num14 * num14) * (-3.0 + 4.0 * num22)));
+            num23 = num21 * num14 * (num18 + num21 / 4.0 * (num15 * (-1.0 + 2.0 * num22) - num21 / 6.0 * num18 * (-3.0 + 4.0 * num14 * num14) * (-3.0 + 4.0 * num22)));
             return 6356752.3142450005 * num20 * (num16 - num23);
         }
 
