@@ -60,7 +60,7 @@ namespace ElbeZa.Controllers
             }
             // Layer names are comma separated and each is queried in turn, so results come back
             // grouped by layer in request order.
-            string[] layerNames = layers.Split(',');
+            string[] layerNames = layers?.Split(',') ?? new string[0];
             if (layerNames.Count() == 0)
                 throw new HttpResponseException("Brak parametru LAYERS", HttpStatusCode.BadRequest);
             List<Passport> passports = new();
@@ -84,7 +84,7 @@ namespace ElbeZa.Controllers
             // This route is fixed to wfs, so the wfs licence is the only one checked.
             _licenceService.CheckServiceLicence("wfs");
             int result = 0;
-            string[] layerNames = layers.Split(',');
+            string[] layerNames = layers?.Split(',') ?? new string[0];
             if (layerNames.Count() == 0)
                 throw new HttpResponseException("Brak parametru LAYERS", HttpStatusCode.BadRequest);
             List<Passport> passports = new();
@@ -103,7 +103,7 @@ namespace ElbeZa.Controllers
         {
             // The wfs licence is checked whatever service the route segment names.
             _licenceService.CheckServiceLicence("wfs");
-            string[] layerNames = layers.Split(',');
+            string[] layerNames = layers?.Split(',') ?? new string[0];
             if (layerNames.Count() == 0)
                 throw new HttpResponseException("Brak parametru LAYERS", HttpStatusCode.BadRequest);
             return _graphicElementService.GetPassportsWfsDescribe(layerNames);

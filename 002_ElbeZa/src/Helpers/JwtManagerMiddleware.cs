@@ -32,8 +32,7 @@ namespace ElbeZa.Helpers
                 Claim admSessionClaim = httpContext.User.FindFirst("adm_session_id");
                 if (admSessionClaim == null || _admSessionService.isAdmSessionRevoked(admSessionClaim.Value)){
                     httpContext.Response.StatusCode = 403;                                                           // 403 Forbidden
-                    httpContext.Response.WriteAsync("Brak sesji użytkownika");
-                    return Task.CompletedTask; //Task which is already completed.
+                    return httpContext.Response.WriteAsync("Brak sesji użytkownika");
                 }
             }
             return _next(httpContext);
