@@ -97,7 +97,7 @@ namespace ElbeZa.Tests
             Assert.Equal(HttpStatusCode.OK, status);
             var symbol = JArray.Parse(body).Single();
             Assert.Equal((7, "strzałka"), ((int)symbol["id"], (string)symbol["name"]));
-            Assert.Equal(new[] { (0.0, 0.0), (10.0, 5.0) }, symbol["graphic_polyline"].Single()["wspolrzedne"].Select(point => ((double)point["x"], (double)point["y"])));
+            Assert.Equal(new[] { (0.0, 0.0), (10.0, 5.0) }, symbol["graphic_line"].Single()["wspolrzedne"].Select(point => ((double)point["x"], (double)point["y"])));
         }
 
         [Fact]

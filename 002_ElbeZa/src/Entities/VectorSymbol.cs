@@ -134,7 +134,7 @@ namespace ElbeZa.Entities
             GraphicElement graphicElement = null;
 
             // Picture, Graph and any unknown class id add no element. Contour is stored as a
-            // polyline, so it comes back in GraphicPolylineList.
+            // line, so it comes back in GraphicLineList.
             switch (classId)
             {
                 case (int)GraphicElement.GraphicType.Picture:
@@ -151,7 +151,7 @@ namespace ElbeZa.Entities
                     graphicElement = new GraphicArc(-1, -1, points, symbol, null, attributes, defaultAttributes);
                     break;
                 case (int)GraphicElement.GraphicType.Contour:
-                    graphicElement = new GraphicPolyline(-1, -1, points, symbol, null, attributes, defaultAttributes); ;
+                    graphicElement = new GraphicLine(-1, -1, points, symbol, null, attributes, defaultAttributes); ;
                     break;
                 case (int)GraphicElement.GraphicType.Text:
                     graphicElement = new GraphicText(-1, -1, points, symbol, null, attributes, defaultAttributes);
@@ -176,8 +176,8 @@ namespace ElbeZa.Entities
 
         private void SetGraphicElementList<T>(List<T> graphicElementList) where T : GraphicElement
         {
-            // A null list throws ArgumentNullException from AddRange.
-            GraphicElementList.AddRange(graphicElementList);
+            if (graphicElementList != null)
+                GraphicElementList.AddRange(graphicElementList);
         }
     }
 }
