@@ -38,7 +38,7 @@ namespace ElbeZa.Tests
                 command.ExecuteNonQuery();
             }
             File.WriteAllText(Path.Combine(dir, "appsettings.json"),
-                $"{{\"KestrelPort\": \"{port}\", \"AppSettings\": {{\"Connection\": {{\"Database\": \"{database}\", \"User\": \"ELBEZA\", \"Password\": \"elbeza\"}}}}}}");
+                $"{{\"KestrelPort\": \"{port}\", \"AppSettings\": {{\"SecretKey\": \"klucz-testowy-do-tokenow-jwt-32-bajty\", \"Connection\": {{\"Database\": \"{database}\", \"User\": \"ELBEZA\", \"Password\": \"elbeza\"}}}}}}");
             Directory.SetCurrentDirectory(dir);
 
             _host = Program.CreateHostBuilder(new string[0]).Build();

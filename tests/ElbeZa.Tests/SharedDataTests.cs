@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http.Headers;
+using System.Security.Claims;
 using ElbeZa.Entities;
+using ElbeZa.Helpers;
 using ElbeZa.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -39,6 +41,20 @@ namespace ElbeZa.Tests
             var auth = _server.AddUser("jan", "Tajne.12");
             Assert.Equal(HttpStatusCode.OK, (await Get(_server, "shared_data/passport_types", auth)).Status);
             Assert.Equal(HttpStatusCode.Unauthorized, (await Get(_server, "shared_data/passport_types", RestServer.Basic("jan", "Tajne.13"))).Status);
+        }
+
+        [Fact]
+        public void ARefreshTokenIsExchangedOnlyWithTheAccessTokenOfItsOwnSession()
+        {
+            var authService = _server.Services.GetRequiredService<IAuthService>();
+            var host = new HostInfo { Ip = "127.0.0.1", Name = "localhost" };
+            UserToken Login(int userId, string name) => authService.CreateUserToken(new Claim(ClaimTypes.NameIdentifier, userId.ToString()),
+                new Claim(ClaimTypes.Name, name), new Claim("licence_id", "1"), host.Ip, host.Name, null);
+            UserToken anna = Login(31, "anna"), piotr = Login(32, "piotr");
+
+            Assert.Null(authService.ExchangeRefreshToken(new ExchangeRefreshToken { AccessToken = anna.AccessToken, RefreshToken = piotr.RefreshToken }, host));
+            var renewed = authService.ExchangeRefreshToken(new ExchangeRefreshToken { AccessToken = anna.AccessToken, RefreshToken = anna.RefreshToken }, host);
+            Assert.Equal((31, anna.AdmSessionId), (renewed.UserId, renewed.AdmSessionId));
         }
 
         [Fact]

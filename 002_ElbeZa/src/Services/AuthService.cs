@@ -176,7 +176,8 @@ public class AuthService : IAuthService
          return null;
       }
 
-      if (HasValidRefreshToken(exchangeRefreshToken.RefreshToken))
+      if (HasValidRefreshToken(exchangeRefreshToken.RefreshToken,
+             claimsPrincipal.FindFirst(claim => claim.Type == "adm_session_id")))
       {
          var claimUserId = claimsPrincipal.FindFirst(claim =>
             claim.Type == ClaimTypes.NameIdentifier);
@@ -223,7 +224,10 @@ public class AuthService : IAuthService
 
       if (int.TryParse(claimAdmSessionId.Value, out int admSessionId))
       {
-         _refreshTokens.RemoveAll(token => token.AdmSessionId == admSessionId);
+         lock (_refreshTokens)
+         {
+            _refreshTokens.RemoveAll(token => token.AdmSessionId == admSessionId);
+         }
          DeleteFromAdmSessionById(admSessionId);
       }
    }
@@ -242,20 +246,30 @@ public class AuthService : IAuthService
       return null;
    }
 
-   private bool HasValidRefreshToken(string refreshToken)
+   private bool HasValidRefreshToken(string refreshToken, Claim claimAdmSessionId)
    {
-      return _refreshTokens.Any(token => token.Token == refreshToken && token.Active);
+      lock (_refreshTokens)
+      {
+         return _refreshTokens.Any(token => token.Token == refreshToken &&
+            token.AdmSessionId.ToString() == claimAdmSessionId?.Value && token.Active);
+      }
    }
 
    private void AddRefreshToken(string token, int admSessionId, string remoteIpAddress)
    {
-      _refreshTokens.RemoveAll(b => !b.Active);
-      _refreshTokens.Add(new RefreshToken(token, DateTime.UtcNow.AddMinutes(10), admSessionId, remoteIpAddress));
+      lock (_refreshTokens)
+      {
+         _refreshTokens.RemoveAll(b => !b.Active);
+         _refreshTokens.Add(new RefreshToken(token, DateTime.UtcNow.AddMinutes(10), admSessionId, remoteIpAddress));
+      }
    }
 
    private void RemoveRefreshToken(string refreshToken)
    {
-      _refreshTokens.Remove(_refreshTokens.Find(token => token.Token == refreshToken));
+      lock (_refreshTokens)
+      {
+         _refreshTokens.Remove(_refreshTokens.Find(token => token.Token == refreshToken));
+      }
    }
 
    private bool CheckLicence(int? licenceId, bool reservation, int userId, SessionAction sessionAction)
@@ -432,8 +446,12 @@ public class AuthService : IAuthService
 
    private void OnTimedEvent(Object source, ElapsedEventArgs e)
    {
-      _refreshTokens.RemoveAll(token => !token.Active);
-      var list = _refreshTokens.Select(token => token.AdmSessionId).ToList();
+      List<int> list;
+      lock (_refreshTokens)
+      {
+         _refreshTokens.RemoveAll(token => !token.Active);
+         list = _refreshTokens.Select(token => token.AdmSessionId).ToList();
+      }
       if (list.Count > 0)
       {
          var sql = $"update ADM_SESSION set EXEC_DATE = (SELECT SYSDATE FROM DUAL) where ID in ({string.Join(",", list)})";
