@@ -3,6 +3,7 @@ using System.Net.Http.Headers;
 using System.Security.Claims;
 using ElbeZa.Entities;
 using ElbeZa.Helpers;
+using ElbeZa.Repositories;
 using ElbeZa.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -55,6 +56,20 @@ namespace ElbeZa.Tests
             Assert.Null(authService.ExchangeRefreshToken(new ExchangeRefreshToken { AccessToken = anna.AccessToken, RefreshToken = piotr.RefreshToken }, host));
             var renewed = authService.ExchangeRefreshToken(new ExchangeRefreshToken { AccessToken = anna.AccessToken, RefreshToken = anna.RefreshToken }, host);
             Assert.Equal((31, anna.AdmSessionId), (renewed.UserId, renewed.AdmSessionId));
+        }
+
+        [Fact]
+        public void AQueryWithoutDeclaredInParametersRunsWithTheGivenOnesLeftOut()
+        {
+            Insert("insert into FAST_XML (CONFIG_TYPE, CONFIG_BODY) values ('REST', :BODY)", ("BODY",
+                "<ConfigInfo><querys><query><name>USTAWIENIE</name><parameters_out><parameter><name>NAZWA</name></parameter></parameters_out></query></querys></ConfigInfo>"));
+            Insert("insert into USTAWIENIE (ID_UZYTKOWNIK, NAZWA) values (16, 'pierwsze')");
+            Insert("insert into USTAWIENIE (ID_UZYTKOWNIK, NAZWA) values (16, 'drugie')");
+            var queryService = (IQueryService)ActivatorUtilities.CreateInstance<QueryService>(_server.Services);
+
+            var result = queryService.GetQueryResult("USTAWIENIE", "(NAZWA:drugie)", null, null, null, null);
+
+            Assert.Equal(new[] { "drugie", "pierwsze" }, result.DBRecords.Select(record => record.GetString("NAZWA")).Order());
         }
 
         [Fact]

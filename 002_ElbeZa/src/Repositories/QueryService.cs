@@ -107,12 +107,10 @@ namespace ElbeZa.Repositories
                 for (int i = 0; i < nameValueCollectionIn.AllKeys.Length; i++)
                 {
                     if (queryInfo.procedure != null)
-                        if (queryInfo.procedure.parametersIn.parameterList.Find(parameter => parameter.name.Equals(nameValueCollectionIn.AllKeys[i], StringComparison.OrdinalIgnoreCase)) != null)
+                        if (queryInfo.procedure.parametersIn?.parameterList.Find(parameter => parameter.name.Equals(nameValueCollectionIn.AllKeys[i], StringComparison.OrdinalIgnoreCase)) != null)
                             procedureNameValueCollection.Add(nameValueCollectionIn.AllKeys[i], nameValueCollectionIn.Get(i));
 
-                    // This dereferences parametersIn.parameterList without the null check used
-                    // below, so a query definition with input arguments must declare parametersIn.
-                    if (queryInfo.parametersIn.parameterList.Find(parameter => parameter.name.Equals(nameValueCollectionIn.AllKeys[i], StringComparison.OrdinalIgnoreCase)) != null)
+                    if (queryInfo.parametersIn?.parameterList.Find(parameter => parameter.name.Equals(nameValueCollectionIn.AllKeys[i], StringComparison.OrdinalIgnoreCase)) != null)
                         queryNameValueCollection.Add(nameValueCollectionIn.AllKeys[i], nameValueCollectionIn.Get(i));
 
                 }
