@@ -2,6 +2,7 @@ using System.IO.Compression;
 using System.Net;
 using ElbeZa.Controllers;
 using ElbeZa.Entities;
+using ElbeZa.Repositories;
 using ElbeZa.Services;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
@@ -105,6 +106,9 @@ namespace ElbeZa.Tests
                 ("DATA", Zlib(w => TileRecord(w, 62, 1, p => Line(p, 9)))));
             element = Assert.Single(Elements(62, 4));
             Assert.Equal((7, "linia"), (element.id, element.typElementu));
+            // no layer list: every layer
+            var all = _server.Services.GetRequiredService<IUnderlayService>().GetUnderlayElements(62, new PointD(19.9, 52.1), new PointD(20.1, 51.9), 4, null);
+            Assert.Equal(new[] { 7, 8 }, all.Select(e => e.id));
         }
 
         private List<SchemaElement> Elements(int underlayId, int zoom) =>

@@ -212,7 +212,7 @@ namespace ElbeZa.Repositories
 
         /// <summary>
         /// The blob holds repeated records of underlay id, layer number, byte length, and payload;
-        /// only records for the requested layers are kept. A null layerIds throws here.
+        /// only records for the requested layers are kept; a null layerIds keeps all layers.
         /// </summary>
         private void ReadTileBlob(byte[] data, int[] layerIds, ref List<TileBlob> tileBlobList)
         {
@@ -227,7 +227,7 @@ namespace ElbeZa.Repositories
                         int blobLength = reader.ReadInt32();
                         byte[] buf = reader.ReadBytes(blobLength);
                         MemoryStream bufReader = new MemoryStream(buf, 0, buf.Count());
-                        if (layerIds.Contains(layerNr))
+                        if (layerIds == null || layerIds.Contains(layerNr))
                         {
                             TileBlob tb = new TileBlob()
                             {
