@@ -73,6 +73,18 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
+        public void VisibilitiesSkipARowWhosePassportTypeIsGone()
+        {
+            Insert("insert into FAST_PASSPORT_TYPE (ID, NAME) values (1801, 'B18_DROGI')");
+            Insert("insert into FAST_WEB_OPTIONS (ID_ADM_UZYTKOWNIK, ID_PASSPORT_TYPE, B_WIDOCZNY, B_ETYKIETA) values (18, 1801, 1, 0)");
+            Insert("insert into FAST_WEB_OPTIONS (ID_ADM_UZYTKOWNIK, ID_PASSPORT_TYPE, B_WIDOCZNY, B_ETYKIETA) values (18, 1899, 1, 0)");
+
+            var visibility = Assert.Single(_server.Services.GetRequiredService<IViewService>().GetPassportTypeVisibilities(18));
+
+            Assert.Equal(("B18_DROGI", true), (visibility.PassportTypeName, visibility.Visible));
+        }
+
+        [Fact]
         public async Task GraphicElementsCountAndDescribeAreRefusedWithoutALicence()
         {
             var auth = _server.AddUser("gis", "gis");

@@ -73,12 +73,16 @@ public class ViewService : IViewService
 
                 var passportType = _passportTypeService.GetPassportTypeById((int)passportTypeId);
 
+                // Rows whose passport type no longer exists are skipped too.
+                if (passportType == null)
+                {
+                    return;
+                }
+
                 var passportSubtypeId = record.GetInt("ID_PASSPORT_TYPE_TYP");
 
                 if (passportSubtypeId != null)
                 {
-                    // Assumes GetPassportTypeById returned a type; if it returned null, the Id
-                    // access throws.
                     var passportSubtype = _passportTypeService.GetPassportSubtypeById(passportType.Id, (int)passportSubtypeId);
 
                     if (passportSubtype != null)
