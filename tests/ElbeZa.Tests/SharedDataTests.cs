@@ -85,6 +85,17 @@ namespace ElbeZa.Tests
         }
 
         [Fact]
+        public void ViewsOfAnotherSchemaAreReadForItAfterTheFirstSchemaIsCached()
+        {
+            Insert("insert into FAST_SCHEMA_VIEW (ID, ID_SCHEMA, NAME) values (2001, 201, 'Centrum')");
+            Insert("insert into FAST_SCHEMA_VIEW (ID, ID_SCHEMA, NAME) values (2002, 202, 'Port')");
+            var viewService = _server.Services.GetRequiredService<IViewService>();
+
+            Assert.Equal("Centrum", Assert.Single(viewService.GetViews(201, 20).ViewList).Name);
+            Assert.Equal("Port", Assert.Single(viewService.GetViews(202, 20).ViewList).Name);
+        }
+
+        [Fact]
         public async Task GraphicElementsCountAndDescribeAreRefusedWithoutALicence()
         {
             var auth = _server.AddUser("gis", "gis");

@@ -9,6 +9,7 @@ namespace ElbeZa.Entities
     {
         public List<PassportType> passportTypes;
         public Views views;
+        public int viewsSchemaId;
     }
 
     /// <summary>

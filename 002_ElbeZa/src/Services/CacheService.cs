@@ -68,8 +68,8 @@ namespace ElbeZa.Services
             finally { _userCacheMutex.ReleaseMutex(); }
         }
         /// <summary>
-        /// The user cache is keyed by userId alone, so the first views loaded for a user are
-        /// returned for any later schemaId until ClearViews runs.
+        /// A user's views are kept for the schemaId they were loaded for; another schemaId loads
+        /// them again.
         /// </summary>
         public Views GetViews(int schemaId, int userId, LoadViewsCallBack loadViewsCallBack)
         {
@@ -77,10 +77,10 @@ namespace ElbeZa.Services
             try
             {
                 var userCache = GetUserCache(userId);
-                if (userCache != null && userCache.views != null) return userCache.views;
+                if (userCache != null && userCache.views != null && userCache.viewsSchemaId == schemaId) return userCache.views;
 
                 var views = loadViewsCallBack(schemaId, userId);
-                if (userCache != null) userCache.views = views;
+                if (userCache != null) { userCache.views = views; userCache.viewsSchemaId = schemaId; }
                 return views;
             }
             finally { _userCacheMutex.ReleaseMutex(); }
