@@ -1,10 +1,12 @@
 using System.IO.Compression;
 using System.Net;
+using System.Text;
 using ElbeZa.Controllers;
 using ElbeZa.Entities;
 using ElbeZa.Repositories;
 using ElbeZa.Services;
 using Microsoft.AspNetCore.Mvc;
+using SkiaSharp;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -86,6 +88,43 @@ namespace ElbeZa.Tests
                 group.Pictures.Select(p => (p.FileName, p.Position.X, p.Position.Y, p.DateTime)));
             Assert.Equal((21.1, 52.1), (Math.Round(group.Center.X, 6), Math.Round(group.Center.Y, 6)));
             Assert.Equal(HttpStatusCode.BadRequest, Assert.Throws<HttpResponseException>(() => _controller.GetPictureGroups("20.5,51.5")).HttpStatusCode);
+        }
+
+        /// <summary>A small JPEG whose EXIF holds the time and the GPS position in whole degrees.</summary>
+        private static byte[] Photo(int lon, int lat, string time)
+        {
+            using var bitmap = new SKBitmap(256, 192);
+            bitmap.Erase(new SKColor((byte)(lon * 8), (byte)(lat * 8), 128));
+            byte[] jpeg = bitmap.Encode(SKEncodedImageFormat.Jpeg, 90).ToArray();
+            var tiff = new MemoryStream();
+            var w = new BinaryWriter(tiff);
+            void Entry(int tag, int type, int count, int value) { w.Write((ushort)tag); w.Write((ushort)type); w.Write(count); w.Write(value); }
+            // header; IFD0 at 8 points to the Exif IFD (38) and the GPS IFD (56); values from 86 on
+            w.Write("II*\0"u8); w.Write(8);
+            w.Write((ushort)2); Entry(0x8769, 4, 1, 38); Entry(0x8825, 4, 1, 56); w.Write(0);
+            w.Write((ushort)1); Entry(0x9003, 2, 20, 86); w.Write(0);
+            w.Write((ushort)2); Entry(2, 5, 3, 106); Entry(4, 5, 3, 130); w.Write(0);
+            w.Write(Encoding.ASCII.GetBytes(time + "\0"));
+            foreach (int degrees in new[] { lat, lon }) foreach (int value in new[] { degrees, 1, 0, 1, 0, 1 }) w.Write(value);
+            byte[] exif = Encoding.ASCII.GetBytes("Exif\0\0").Concat(tiff.ToArray()).ToArray();
+            return jpeg.Take(2).Concat(new byte[] { 0xFF, 0xE1, (byte)((exif.Length + 2) >> 8), (byte)(exif.Length + 2) }).Concat(exif).Concat(jpeg.Skip(2)).ToArray();
+        }
+
+        [Fact]
+        public void PhotosUploadedTogetherKeepTheirOwnPositionTimeAndThumbnail()
+        {
+            var service = _server.Services.GetRequiredService<IPictureService>();
+            var photos = Enumerable.Range(1, 24).Select(i => (Name: $"razem{i}.jpg", Lon: i, Lat: 30 + i, Time: $"2024:05:{i:00} 10:00:00")).ToList();
+
+            // every upload is stored, then the grouping procedure that this database lacks fails it
+            Parallel.ForEach(photos, new ParallelOptions { MaxDegreeOfParallelism = 8 },
+                photo => Assert.Contains("GROUP_PICTURES", Assert.ThrowsAny<Exception>(() => service.AddPicture(photo.Name, Photo(photo.Lon, photo.Lat, photo.Time))).Message));
+
+            var stored = _db.ExecuteQuery("select FILE_NAME, DATETIME_STRING, THUMBNAIL, GEOM from FAST_PICTURES where FILE_NAME like 'razem%'")
+                .Select(row => (Name: row.GetString("FILE_NAME"), Lon: (int)row.GetGeom("GEOM").Point.X.Value, Lat: (int)row.GetGeom("GEOM").Point.Y.Value,
+                    Time: row.GetString("DATETIME_STRING"), Color: SKBitmap.Decode(row.GetData("THUMBNAIL")).GetPixel(5, 5)));
+            Assert.Equal(photos.Select(photo => (photo.Name, photo.Lon, photo.Lat, photo.Time)), stored.Select(row => (row.Name, row.Lon, row.Lat, row.Time)).OrderBy(row => row.Lat));
+            Assert.All(stored, row => Assert.InRange(row.Color.Red - (row.Lon * 8 & 0xFF), -6, 6));
         }
 
         [Fact]

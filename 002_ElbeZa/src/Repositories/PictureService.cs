@@ -195,10 +195,12 @@ namespace ElbeZa.Repositories
             dateTime = "";
             lon = null;
             lat = null;
-            // The fixed in-memory name is shared by every call, so concurrent uploads overwrite
-            // each other's buffer.
-            Gdal.FileFromMemBuffer("/vsimem/memory_file", fileData);
-            Dataset dataset = Gdal.Open("/vsimem/memory_file", Access.GA_ReadOnly);
+            // Each call has its own in-memory name, so concurrent uploads never read each other's
+            // buffer; it is unlinked once opened, and the dataset closed on return.
+            string memoryFile = "/vsimem/memory_file_" + Guid.NewGuid();
+            Gdal.FileFromMemBuffer(memoryFile, fileData);
+            using Dataset dataset = Gdal.Open(memoryFile, Access.GA_ReadOnly);
+            Gdal.Unlink(memoryFile);
             if (dataset == null)
                 return false;
             dateTime = dataset.GetMetadataItem("EXIF_DateTimeOriginal", "");
@@ -259,16 +261,16 @@ namespace ElbeZa.Repositories
 
         private void resizeRaster(byte[] fileDataIn, out byte[] fileDataOut)
         {
-            // A separate in-memory name from readEXIF keeps the two steps from reading each
-            // other's buffer. It is unlinked in the finally block even if opening or translating
-            // fails.
-            Gdal.FileFromMemBuffer("/vsimem/memory_file_In", fileDataIn);
+            // Each call has its own in-memory name, apart from readEXIF's and from concurrent
+            // uploads'. It is unlinked in the finally block even if opening or translating fails.
+            string memoryFileIn = "/vsimem/memory_file_In_" + Guid.NewGuid();
+            Gdal.FileFromMemBuffer(memoryFileIn, fileDataIn);
 
             string format = "JPEG";
 
             try
             {
-                Dataset dataset = Gdal.Open("/vsimem/memory_file_In", Access.GA_ReadOnly);
+                using Dataset dataset = Gdal.Open(memoryFileIn, Access.GA_ReadOnly);
                 double maxSize = 128;
                 int newWidth = 0;
                 int newHeight = 0;
@@ -309,7 +311,7 @@ namespace ElbeZa.Repositories
             }
             finally
             {
-                Gdal.Unlink("/vsimem/memory_file_In");
+                Gdal.Unlink(memoryFileIn);
             }
         }
 
