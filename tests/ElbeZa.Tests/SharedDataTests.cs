@@ -1,6 +1,9 @@
 using System.Net;
 using System.Net.Http.Headers;
+using System.Security.Claims;
 using ElbeZa.Entities;
+using ElbeZa.Helpers;
+using ElbeZa.Repositories;
 using ElbeZa.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -39,6 +42,57 @@ namespace ElbeZa.Tests
             var auth = _server.AddUser("jan", "Tajne.12");
             Assert.Equal(HttpStatusCode.OK, (await Get(_server, "shared_data/passport_types", auth)).Status);
             Assert.Equal(HttpStatusCode.Unauthorized, (await Get(_server, "shared_data/passport_types", RestServer.Basic("jan", "Tajne.13"))).Status);
+        }
+
+        [Fact]
+        public void ARefreshTokenIsExchangedOnlyWithTheAccessTokenOfItsOwnSession()
+        {
+            var authService = _server.Services.GetRequiredService<IAuthService>();
+            var host = new HostInfo { Ip = "127.0.0.1", Name = "localhost" };
+            UserToken Login(int userId, string name) => authService.CreateUserToken(new Claim(ClaimTypes.NameIdentifier, userId.ToString()),
+                new Claim(ClaimTypes.Name, name), new Claim("licence_id", "1"), host.Ip, host.Name, null);
+            UserToken anna = Login(31, "anna"), piotr = Login(32, "piotr");
+
+            Assert.Null(authService.ExchangeRefreshToken(new ExchangeRefreshToken { AccessToken = anna.AccessToken, RefreshToken = piotr.RefreshToken }, host));
+            var renewed = authService.ExchangeRefreshToken(new ExchangeRefreshToken { AccessToken = anna.AccessToken, RefreshToken = anna.RefreshToken }, host);
+            Assert.Equal((31, anna.AdmSessionId), (renewed.UserId, renewed.AdmSessionId));
+        }
+
+        [Fact]
+        public void AQueryWithoutDeclaredInParametersRunsWithTheGivenOnesLeftOut()
+        {
+            Insert("insert into FAST_XML (CONFIG_TYPE, CONFIG_BODY) values ('REST', :BODY)", ("BODY",
+                "<ConfigInfo><querys><query><name>USTAWIENIE</name><parameters_out><parameter><name>NAZWA</name></parameter></parameters_out></query></querys></ConfigInfo>"));
+            Insert("insert into USTAWIENIE (ID_UZYTKOWNIK, NAZWA) values (16, 'pierwsze')");
+            Insert("insert into USTAWIENIE (ID_UZYTKOWNIK, NAZWA) values (16, 'drugie')");
+            var queryService = (IQueryService)ActivatorUtilities.CreateInstance<QueryService>(_server.Services);
+
+            var result = queryService.GetQueryResult("USTAWIENIE", "(NAZWA:drugie)", null, null, null, null);
+
+            Assert.Equal(new[] { "drugie", "pierwsze" }, result.DBRecords.Select(record => record.GetString("NAZWA")).Order());
+        }
+
+        [Fact]
+        public void VisibilitiesSkipARowWhosePassportTypeIsGone()
+        {
+            Insert("insert into FAST_PASSPORT_TYPE (ID, NAME) values (1801, 'B18_DROGI')");
+            Insert("insert into FAST_WEB_OPTIONS (ID_ADM_UZYTKOWNIK, ID_PASSPORT_TYPE, B_WIDOCZNY, B_ETYKIETA) values (18, 1801, 1, 0)");
+            Insert("insert into FAST_WEB_OPTIONS (ID_ADM_UZYTKOWNIK, ID_PASSPORT_TYPE, B_WIDOCZNY, B_ETYKIETA) values (18, 1899, 1, 0)");
+
+            var visibility = Assert.Single(_server.Services.GetRequiredService<IViewService>().GetPassportTypeVisibilities(18));
+
+            Assert.Equal(("B18_DROGI", true), (visibility.PassportTypeName, visibility.Visible));
+        }
+
+        [Fact]
+        public void ViewsOfAnotherSchemaAreReadForItAfterTheFirstSchemaIsCached()
+        {
+            Insert("insert into FAST_SCHEMA_VIEW (ID, ID_SCHEMA, NAME) values (2001, 201, 'Centrum')");
+            Insert("insert into FAST_SCHEMA_VIEW (ID, ID_SCHEMA, NAME) values (2002, 202, 'Port')");
+            var viewService = _server.Services.GetRequiredService<IViewService>();
+
+            Assert.Equal("Centrum", Assert.Single(viewService.GetViews(201, 20).ViewList).Name);
+            Assert.Equal("Port", Assert.Single(viewService.GetViews(202, 20).ViewList).Name);
         }
 
         [Fact]
