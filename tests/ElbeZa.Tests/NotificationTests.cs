@@ -1,4 +1,5 @@
 using System.Net;
+using System.Security.Claims;
 using ElbeZa.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -47,6 +48,19 @@ namespace ElbeZa.Tests
             deadline = DateTime.Now.AddSeconds(10);
             while (await Listed() && DateTime.Now < deadline) await Task.Delay(100);
             Assert.False(await Listed());
+        }
+
+        [Fact]
+        public void TheDisconnectOfAReplacedConnectionKeepsTheUserWhoseSessionANotificationNames()
+        {
+            var users = _server.Services.GetRequiredService<IConnectedUserService>();
+            var user = new ClaimsPrincipal(new ClaimsIdentity(new[] { new Claim(ClaimTypes.NameIdentifier, "77") }));
+            users.AddConnectedUser(user, "stare");
+            users.AddConnectedUser(user, "nowe");
+            users.RemoveConnectedUser(user, "stare");
+            users.AddOracleSessionId(user, 770);
+
+            Assert.Equal("nowe", users.GetConnectedUserBySessionId(770)?.ConnectionId);
         }
     }
 }

@@ -605,15 +605,15 @@ namespace ElbeZa.Helpers
 
         public override Task OnConnectedAsync()
         {
-            // Each connection is registered with the user and connection id. Removal on disconnect
-            // is keyed by the user only.
+            // Each connection is registered with the user and connection id; removal on disconnect
+            // takes both.
             _connectedUserService.AddConnectedUser(Context.User, Context.ConnectionId);
             return base.OnConnectedAsync();
         }
 
         public override Task OnDisconnectedAsync(Exception exception)
         {
-            _connectedUserService.RemoveConnectedUser(Context.User);
+            _connectedUserService.RemoveConnectedUser(Context.User, Context.ConnectionId);
             return base.OnDisconnectedAsync(exception);
         }
     }

@@ -41,7 +41,7 @@ namespace ElbeZa.Services
             }
         }
 
-        public void RemoveConnectedUser(ClaimsPrincipal claims) {
+        public void RemoveConnectedUser(ClaimsPrincipal claims, string connectionId) {
             var userId = Utils.GetUserIdFromClaims(claims);
             if (userId == null)
                 return;
@@ -49,7 +49,8 @@ namespace ElbeZa.Services
             this.mutex.WaitOne();
             try
             {
-                var actualUserIndex = this._connectedUsers.FindIndex(connectedUser => connectedUser.UserId == userId.Value);
+                // Only the entry of the closed connection goes: a connection that replaced it stays.
+                var actualUserIndex = this._connectedUsers.FindIndex(connectedUser => connectedUser.UserId == userId.Value && connectedUser.ConnectionId == connectionId);
                 if (actualUserIndex > -1)
                     this._connectedUsers.RemoveAt(actualUserIndex);
             }
