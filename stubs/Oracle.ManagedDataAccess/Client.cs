@@ -75,8 +75,9 @@ namespace Oracle.ManagedDataAccess.Client
                 Sqlite.Open();
                 Functions.Register(this);
                 using var cmd = Sqlite.CreateCommand();
-                // Oracle's LIKE is case-sensitive and it keeps foreign keys; DUAL is its one-row table
-                cmd.CommandText = "pragma case_sensitive_like = on; pragma foreign_keys = on; create temp view if not exists DUAL as select 'X' as DUMMY";
+                // Oracle's LIKE is case-sensitive and it keeps foreign keys; DUAL is its one-row table;
+                // a write waits for another connection's lock, as Oracle's sessions wait, instead of failing
+                cmd.CommandText = "pragma case_sensitive_like = on; pragma foreign_keys = on; pragma busy_timeout = 30000; create temp view if not exists DUAL as select 'X' as DUMMY";
                 cmd.ExecuteNonQuery();
             }
             catch (SqliteException e) { Sqlite.Dispose(); Sqlite = null; throw OracleException.From(e); }
