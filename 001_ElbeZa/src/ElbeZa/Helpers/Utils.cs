@@ -88,34 +88,34 @@ namespace ElbeZa.Helpers
             pt = new Entities.PointD();
 
             if (ptStart.IsEmpty) return false;
-            double lat0 = ptStart.X * Math.PI / 180.0;
-            double lon0 = ptStart.Y * Math.PI / 180.0;
+            double lon0 = ptStart.X * Math.PI / 180.0;
+            double lat0 = ptStart.Y * Math.PI / 180.0;
 
             // At a pole (cos of Y near 0) only a north or south azimuth, where sin(azimuth) is
             // about 0, gives a defined result. Any other azimuth returns false.
-            if (Math.Abs(Math.Cos(lon0)) < 0.00000000005)
+            if (Math.Abs(Math.Cos(lat0)) < 0.00000000005)
             {
                 if (Math.Abs(Math.Sin(azimuth)) >= 0.00000000005)
                     return false;
-            };
+            }
 
             double dr = distance / 6378137.0;
-            double lat1 = 0;
             double lon1 = 0;
+            double lat1 = 0;
 
-            lon1 = Math.Asin(Math.Sin(lon0) * Math.Cos(dr) + Math.Cos(lon0) * Math.Sin(dr) * Math.Cos(azimuth));
+            lat1 = Math.Asin(Math.Sin(lat0) * Math.Cos(dr) + Math.Cos(lat0) * Math.Sin(dr) * Math.Cos(azimuth));
 
             // If the result lands on a pole, X is undefined there and is set to 0.
-            if (Math.Abs(Math.Cos(lon1)) < 0.00000000005)
-                lat1 = 0.0;
+            if (Math.Abs(Math.Cos(lat1)) < 0.00000000005)
+                lon1 = 0.0;
             else
             {
-                double f = Math.Atan2(Math.Sin(azimuth) * Math.Sin(dr) * Math.Cos(lon0), Math.Cos(dr) - Math.Sin(lon0) * Math.Sin(lon1));
+                double f = Math.Atan2(Math.Sin(azimuth) * Math.Sin(dr) * Math.Cos(lat0), Math.Cos(dr) - Math.Sin(lat0) * Math.Sin(lat1));
                 // Jmod wraps the X angle into [-pi, pi).
-                lat1 = Jmod(lat0 - f + Math.PI, 2.0 * Math.PI) - Math.PI;
+                lon1 = Jmod(lon0 - f + Math.PI, 2.0 * Math.PI) - Math.PI;
             }
-            pt.X = lat1 * 180.0 / Math.PI;
-            pt.Y = lon1 * 180.0 / Math.PI;
+            pt.X = lon1 * 180.0 / Math.PI;
+            pt.Y = lat1 * 180.0 / Math.PI;
             return true;
         }
 
