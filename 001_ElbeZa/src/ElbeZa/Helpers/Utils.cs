@@ -383,33 +383,33 @@ namespace ElbeZa.Helpers
         }
 
         /// <summary>
-        /// Vincenty inverse formula on WGS84, in metres. The naming is swapped: startPoint is
+        /// Vincenty inverse formula on WGS84, in metres. startPoint is
         /// (lon1, lat1) and finishPoint is (lon2, lat2). The loop repeats until lambda changes by
         /// less than 1e-5 rad and has no iteration cap. Coincident points return 0.
         /// </summary>
         public static double GetDistance(Entities.PointD startPoint, Entities.PointD finishPoint)
         {
-            double fLat1 = startPoint.X * Math.PI / 180d;
-            double fLat2 = startPoint.Y * Math.PI / 180d;
-            double fLon1 = finishPoint.X * Math.PI / 180d;
-            double fLon2 = finishPoint.Y * Math.PI / 180d;
+            double fLon1 = startPoint.X * Math.PI / 180d;
+            double fLat1 = startPoint.Y * Math.PI / 180d;
+            double fLon2 = finishPoint.X * Math.PI / 180d;
+            double fLat2 = finishPoint.Y * Math.PI / 180d;
 
             // Equals 1 - f for WGS84: tan of reduced latitude = (1 - f) * tan(lat).
             double A = 0.9966471893352243d;
 
-            double B = A * Math.Tan(fLat2);
-            double C = A * Math.Tan(fLon2);
+            double B = A * Math.Tan(fLat1);
+            double C = A * Math.Tan(fLat2);
 
             double F = 1d / Math.Sqrt(1d + B * B);
             double G = 1d / Math.Sqrt(1d + C * C);
 
             double BF = B * F;
             double CG = C * G;
-            double LRad = fLon1 - fLat1;
+            double LRad = fLon2 - fLon1;
             double Lambda = LRad;
 
-            double A12 = 6356752.314245;
-            double U4B = 0.003352810664775694d;
+            double semiMinorAxis = 6356752.314245;
+            double flattening = 0.003352810664775694d;
 
             double sigma;
             double sinSigma;
@@ -440,15 +440,15 @@ namespace ElbeZa.Helpers
                 // Both points on the equator give CosAlpha2 = 0, where Cos2SigmaM is 0.
                 Cos2SigmaM = CosAlpha2 != 0d ? cosSigma - 2d * BF * CG / CosAlpha2 : 0d;
 
-                double C4B = 0.00020955066654848088d * CosAlpha2 * (4d + U4B * (4d - 3d * CosAlpha2));
+                double C4B = 0.00020955066654848088d * CosAlpha2 * (4d + flattening * (4d - 3d * CosAlpha2));
 
                 last = Lambda;
-                Lambda = LRad + (1d - C4B) * U4B * SinAlpha * (sigma + C4B * sinSigma * (Cos2SigmaM + C4B * cosSigma * (-1d + 2d * Cos2SigmaM * Cos2SigmaM)));
+                Lambda = LRad + (1d - C4B) * flattening * SinAlpha * (sigma + C4B * sinSigma * (Cos2SigmaM + C4B * cosSigma * (-1d + 2d * Cos2SigmaM * Cos2SigmaM)));
                 last = Lambda - last;
 
             } while (!(Math.Abs(last) < 0.00001d));
 
-            double Squared = CosAlpha2 * (6378137d * 6378137d - A12 * A12) / (A12 * A12);
+            double Squared = CosAlpha2 * (6378137d * 6378137d - semiMinorAxis * semiMinorAxis) / (semiMinorAxis * semiMinorAxis);
 
             double SquaredDivision = Squared / 16384d;
             double a = 1 + SquaredDivision * (4096d + Squared * (-768d + Squared * (320d - 175 * Squared)));
@@ -459,9 +459,7 @@ namespace ElbeZa.Helpers
             double Cos2Power = Cos2SigmaM * Cos2SigmaM;
             double m = b * sinSigma * (Cos2SigmaM + b / 4d * (cosSigma * (-1d + 2d * Cos2Power) - b / 6d * Cos2SigmaM * (-3d + 4d * sinSigma * sinSigma) * (-3d + 4 * Cos2Power)));
 
-            double Distance2 = A12 * a * (sigma - m);
-
-            return Distance2;
+            return semiMinorAxis * a * (sigma - m);
         }
 
         /// <summary>
