@@ -221,24 +221,24 @@ namespace ElbeZa.Helpers
             {
                 if (!string.IsNullOrEmpty(split[1]))
                 {
-                    var split2 = split[1].Split(',');
-                    if (split2.Count() == 2)
+                    var coordinates = split[1].Split(',');
+                    if (coordinates.Count() == 2)
                     {
                         result = new List<Entities.PointD>();
-                        result.Add(new Entities.PointD(Convert.ToDouble(split2[0], System.Globalization.CultureInfo.InvariantCulture),
-                                                       Convert.ToDouble(split2[1], System.Globalization.CultureInfo.InvariantCulture)));
+                        result.Add(new Entities.PointD(Convert.ToDouble(coordinates[0], System.Globalization.CultureInfo.InvariantCulture),
+                                                       Convert.ToDouble(coordinates[1], System.Globalization.CultureInfo.InvariantCulture)));
                     }
                 }
             }
             
             if (split.Count() > 2 && !string.IsNullOrEmpty(split[2]))
             {
-                var split2 = split[2].Split(',');
-                if (split2.Count() == 3)
+                var rgb = split[2].Split(',');
+                if (rgb.Count() == 3)
                 {
-                    int r = Convert.ToInt32(split2[0]);
-                    int g = Convert.ToInt32(split2[1]);
-                    int b = Convert.ToInt32(split2[2]);
+                    int r = Convert.ToInt32(rgb[0]);
+                    int g = Convert.ToInt32(rgb[1]);
+                    int b = Convert.ToInt32(rgb[2]);
                 }
             }
             // A non-empty field 3 replaces any point read from field 1, whatever the type. An odd
@@ -246,10 +246,10 @@ namespace ElbeZa.Helpers
             if (split.Count() > 3 && !string.IsNullOrEmpty(split[3]))
             {
                 result = new List<Entities.PointD>();
-                var split2 = split[3].Split(',');
-                for (int i = 0; i < split2.Count(); i+=2)
+                var coordinates = split[3].Split(',');
+                for (int i = 0; i < coordinates.Count(); i+=2)
                 {
-                    result.Add(new Entities.PointD(Convert.ToDouble(split2[i], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(split2[i + 1], System.Globalization.CultureInfo.InvariantCulture)));
+                    result.Add(new Entities.PointD(Convert.ToDouble(coordinates[i], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(coordinates[i + 1], System.Globalization.CultureInfo.InvariantCulture)));
                 }
             }
 
