@@ -286,13 +286,13 @@ namespace ElbeZa.Helpers
         /// Pads the read to a fixed-width field by skipping the remaining bytes. The skip is
         /// measured on the bytes read, that is on the string before it was escaped.
         /// </summary>
-        public static string ReadStringEx(BinaryReader reader, int Length)
+        public static string ReadStringEx(BinaryReader reader, int fieldLength)
         {
             string result = ReadStringEx(reader);
             int length = WebUtility.HtmlDecode(result).Length;
-            if (length < Length)
+            if (length < fieldLength)
             {
-                byte[] data = reader.ReadBytes(Length - length);
+                reader.ReadBytes(fieldLength - length);
             }
             return result;
         }
@@ -476,7 +476,7 @@ namespace ElbeZa.Helpers
                     var value = p.Value as JArray;
                     if (value != null)
                     {
-                        foreach (var x in ((JArray)p.Value))
+                        foreach (var x in value)
                         {
                             parametersList.Add(new NameValueCollection());
                             JToken innerValue = x as JObject;
