@@ -262,15 +262,15 @@ public static class ConversionUtils
             // The corners must have exactly two values separated by one space; more dimensions or
             // repeated spaces make the method return false.
             var coordLt = lowerCorner.Value.Split(' ');
-            var coordGb = upperCorner.Value.Split(' ');
-            if (coordLt.Length != 2 || coordGb.Length != 2) return false;
+            var coordRb = upperCorner.Value.Split(' ');
+            if (coordLt.Length != 2 || coordRb.Length != 2) return false;
         
             // lowerCorner goes into leftTop and upperCorner into rightBottom as given, without the
             // min/max ordering that BboxStringToRect applies.
             leftTop.X = Convert.ToDouble(coordLt[0], CultureInfo.InvariantCulture);
             leftTop.Y = Convert.ToDouble(coordLt[1], CultureInfo.InvariantCulture);
-            rightBottom.X = Convert.ToDouble(coordGb[0], CultureInfo.InvariantCulture);
-            rightBottom.Y = Convert.ToDouble(coordGb[1], CultureInfo.InvariantCulture);
+            rightBottom.X = Convert.ToDouble(coordRb[0], CultureInfo.InvariantCulture);
+            rightBottom.Y = Convert.ToDouble(coordRb[1], CultureInfo.InvariantCulture);
 
             if (EPSGTreatsAsNorthingEasting(epsg))
             {
