@@ -40,7 +40,7 @@ namespace ElbeZa.Entities
 
         public override int GetClassId()
         {
-            return 4;
+            return (int)GraphicType.Arc;
         }
 
         public override int GetSdoGtype()

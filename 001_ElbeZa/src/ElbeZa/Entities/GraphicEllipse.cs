@@ -57,7 +57,7 @@ namespace ElbeZa.Entities
 
         public override int GetClassId()
         {
-            return 3;
+            return (int)GraphicType.Circle;
         }
 
         public override int GetSdoGtype()

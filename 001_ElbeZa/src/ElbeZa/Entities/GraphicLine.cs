@@ -35,7 +35,7 @@ namespace ElbeZa.Entities
 
         public override int GetClassId()
         {
-            return 5;
+            return (int)GraphicType.Contour;
         }
 
         public override int GetSdoGtype()

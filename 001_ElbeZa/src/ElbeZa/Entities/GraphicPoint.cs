@@ -33,7 +33,7 @@ namespace ElbeZa.Entities
 
         public override int GetClassId()
         {
-            return 7;
+            return (int)GraphicType.Tag;
         }
 
         public override int GetSdoGtype()

@@ -57,7 +57,7 @@ namespace ElbeZa.Entities
 
         public override int GetClassId()
         {
-            return 2;
+            return (int)GraphicType.Polyline;
         }
 
         public override int GetSdoGtype()

@@ -71,7 +71,7 @@ namespace ElbeZa.Entities
 
         public override int GetClassId()
         {
-            return 0;
+            return (int)GraphicType.Picture;
         }
 
         public override int GetSdoGtype()

@@ -37,7 +37,7 @@ namespace ElbeZa.Entities
 
         public override int GetClassId()
         {
-            return 6;
+            return (int)GraphicType.Text;
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace ElbeZa.Entities
 
         public override int GetClassId()
         {
-            return 1;
+            return (int)GraphicType.Graph;
         }
 
         public override int GetSdoGtype()

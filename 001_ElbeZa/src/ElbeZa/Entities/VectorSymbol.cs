@@ -93,22 +93,22 @@ namespace ElbeZa.Entities
             GraphicElement graphicElement = null;
             switch (classId)
             {
-                case 2:
+                case (int)GraphicElement.GraphicType.Polyline:
                     graphicElement = new GraphicPolyline(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
                     break;
-                case 3:
+                case (int)GraphicElement.GraphicType.Circle:
                     graphicElement = new GraphicEllipse(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
                     break;
-                case 4:
+                case (int)GraphicElement.GraphicType.Arc:
                     graphicElement = new GraphicArc(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
                     break;
-                case 5:
+                case (int)GraphicElement.GraphicType.Contour:
                     graphicElement = new GraphicLine(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
                     break;
-                case 6:
+                case (int)GraphicElement.GraphicType.Text:
                     graphicElement = new GraphicText(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
                     break;
-                case 7:
+                case (int)GraphicElement.GraphicType.Tag:
                     graphicElement = new GraphicPoint(-1, -1, pointList, templateParams, null, attributes, defaultAttributes);
                     break;
             }
