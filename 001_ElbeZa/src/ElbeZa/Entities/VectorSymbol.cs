@@ -8,65 +8,65 @@ namespace ElbeZa.Entities
 {
     public class VectorSymbol
     {
-        [JsonPropertyAttribute("id")]
+        [JsonProperty("id")]
         public int Id { get; set; }
 
-        [JsonPropertyAttribute("name")]
+        [JsonProperty("name")]
         public string Name { get; set; }
 
         [JsonIgnore]
         public List<GraphicElement> GraphicElementList { get; set; }
 
-        [JsonPropertyAttribute("graphic_symbol")]
+        [JsonProperty("graphic_symbol")]
         public List<GraphicSymbol> GraphicSymbolList
         {
             get { return GetGraphicElementList<GraphicSymbol>(); }
             set { SetGraphicElementList(value); }
         }
 
-        [JsonPropertyAttribute("graphic_vector_symbol")]
+        [JsonProperty("graphic_vector_symbol")]
         public List<GraphicVectorSymbol> GraphicVectorSymbolList
         {
             get { return GetGraphicElementList<GraphicVectorSymbol>(); }
             set { SetGraphicElementList(value); }
         }
 
-        [JsonPropertyAttribute("graphic_polyline")]
+        [JsonProperty("graphic_polyline")]
         public List<GraphicPolyline> GraphicPolylineList
         {
             get { return GetGraphicElementList<GraphicPolyline>(); }
             set { SetGraphicElementList(value); }
         }
 
-        [JsonPropertyAttribute("graphic_ellipse")]
+        [JsonProperty("graphic_ellipse")]
         public List<GraphicEllipse> GraphicEllipseList
         {
             get { return GetGraphicElementList<GraphicEllipse>(); }
             set { SetGraphicElementList(value); }
         }
 
-        [JsonPropertyAttribute("graphic_arc")]
+        [JsonProperty("graphic_arc")]
         public List<GraphicArc> GraphicArcList
         {
             get { return GetGraphicElementList<GraphicArc>(); }
             set { SetGraphicElementList(value); }
         }
 
-        [JsonPropertyAttribute("graphic_line")]
+        [JsonProperty("graphic_line")]
         public List<GraphicLine> GraphicLineList
         {
             get { return GetGraphicElementList<GraphicLine>(); }
             set { SetGraphicElementList(value); }
         }
 
-        [JsonPropertyAttribute("graphic_text")]
+        [JsonProperty("graphic_text")]
         public List<GraphicText> GraphicTextList
         {
             get { return GetGraphicElementList<GraphicText>(); }
             set { SetGraphicElementList(value); }
         }
 
-        [JsonPropertyAttribute("graphic_point")]
+        [JsonProperty("graphic_point")]
         public List<GraphicPoint> GraphicPointList
         {
             get { return GetGraphicElementList<GraphicPoint>(); }
