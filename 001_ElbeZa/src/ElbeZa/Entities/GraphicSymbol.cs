@@ -32,7 +32,7 @@ namespace ElbeZa.Entities
             // switch them to the default template.
             SymbolId = templateParams.IdSymbol;
             // Only a null scale stays null; any set value is converted to float.
-            Scale = templateParams.Scale == null ? null : (float?)templateParams.Scale.GetValueOrDefault();
+            Scale = templateParams.Scale;
 
             // symbol graficzny zawsze posiada obszar w miejscu trasowania
             CalculateCenter();
@@ -43,7 +43,7 @@ namespace ElbeZa.Entities
                 if ((attributes & 2) != 0)
                     SymbolId = defaultTemplateParams.IdSymbol;
                 if((attributes & 4) != 0)
-                    Scale = defaultTemplateParams.Scale == null ? null : (float?)defaultTemplateParams.Scale.GetValueOrDefault();
+                    Scale = defaultTemplateParams.Scale;
             }
         }
 

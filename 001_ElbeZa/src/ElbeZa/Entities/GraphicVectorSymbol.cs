@@ -30,14 +30,14 @@ namespace ElbeZa.Entities
             : base(id, layerNr, coordinates, templateParams, defaultTemplateParams, attributes, defaultAttributes)
         {
             SymbolId = templateParams.IdSymbol;
-            Scale = templateParams.Scale == null ? null : (float?)templateParams.Scale.GetValueOrDefault();
+            Scale = templateParams.Scale;
 
             if (defaultTemplateParams != null)
             {
                 if ((attributes & 2) != 0)
                     SymbolId = defaultTemplateParams.IdSymbol;
                 if ((attributes & 4) != 0)
-                    Scale = defaultTemplateParams.Scale == null ? null : (float?)defaultTemplateParams.Scale.GetValueOrDefault();
+                    Scale = defaultTemplateParams.Scale;
             }
         }
 
