@@ -191,7 +191,7 @@ namespace ElbeZa.Entities
         {
             // Coordinates must be copied into VectorSymbolCoordinates first, otherwise this throws
             // on null.
-            VectorSymbolCoordinates = VectorSymbolCoordinates.Select(pt => pt = Utils.RotatePoint(pt, rotation, point)).ToList();
+            VectorSymbolCoordinates = VectorSymbolCoordinates.Select(pt => Utils.RotatePoint(pt, rotation, point)).ToList();
         }
 
         /// <summary>

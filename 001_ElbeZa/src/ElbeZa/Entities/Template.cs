@@ -51,7 +51,7 @@ namespace ElbeZa.Entities
         public List<TemplateParams> GetTemplateParamsList(string passportTypeName)
         {
             return TemplateParamsList.FindAll(templateParam =>
-            templateParam.PassportTypeName.ToLower() == passportTypeName.ToLower()); ;
+            templateParam.PassportTypeName.ToLower() == passportTypeName.ToLower());
         }
     }
 
