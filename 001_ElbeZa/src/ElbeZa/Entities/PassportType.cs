@@ -60,10 +60,10 @@ namespace ElbeZa.Entities
             
         }
 
-        public PassportType(PassportType passportType, string sufix)
+        public PassportType(PassportType passportType, string suffix)
         {
             string descriptionSuffix = "";
-            switch (sufix)
+            switch (suffix)
             {
                 case "_POINT":
                     descriptionSuffix = "_punktowe";
@@ -76,7 +76,7 @@ namespace ElbeZa.Entities
                     break;
             }
             Id = passportType.Id;
-            Name = passportType.Name + sufix;
+            Name = passportType.Name + suffix;
             DescriptionSg = passportType.DescriptionSg + descriptionSuffix;
             DescriptionPl = passportType.DescriptionPl + descriptionSuffix;
             SchemaTypeId = passportType.SchemaTypeId;

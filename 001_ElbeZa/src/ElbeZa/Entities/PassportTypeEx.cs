@@ -17,22 +17,22 @@ namespace ElbeZa.Entities
         
         public PassportTypeEx(PassportType passportType,int geometryType, Bbox bbox)
         {
-            string descriptionSuffix = "";
+            string suffix = "";
             switch(geometryType)
             {
-                case 1:
-                    descriptionSuffix = "_POINT";
+                case (int)Helpers.DBGeometryType.POINT:
+                    suffix = "_POINT";
                     break;
-                case 2:
-                    descriptionSuffix = "_LINESTRING";
+                case (int)Helpers.DBGeometryType.LINESTRING:
+                    suffix = "_LINESTRING";
                     break;
-                case 3:
-                    descriptionSuffix = "_POLYGON";
+                case (int)Helpers.DBGeometryType.POLYGON:
+                    suffix = "_POLYGON";
                     break;
             }
-            if(descriptionSuffix != "")
+            if(suffix != "")
             {
-                PassportType = new PassportType(passportType, descriptionSuffix);
+                PassportType = new PassportType(passportType, suffix);
             } else
             {
                 PassportType = passportType;
