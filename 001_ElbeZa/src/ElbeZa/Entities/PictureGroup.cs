@@ -40,7 +40,6 @@ namespace ElbeZa.Entities
                 centerRectangle.Bottom = Math.Min(centerRectangle.Bottom, p.Position.Y);
             });
             Center = new PointD((centerRectangle.Right + centerRectangle.Left) / 2, (centerRectangle.Top + centerRectangle.Bottom) / 2);
-            return;
         }
     }
 }
