@@ -33,7 +33,7 @@ namespace CylaVia_MAP.Controllers
                 throw new HttpResponseException("Niepoprawny obszar bbox: " + bbox, HttpStatusCode.BadRequest);
             }
 
-            string authorization = (string)this.Request.Headers["Authorization"];
+            string authorization = this.Request.Headers["Authorization"];
 
             return Json(_pictureGeoJSONService.GetPictureGroupsGeoJSON(geographicBBox, authorization));
         }

@@ -134,7 +134,7 @@ namespace CylaVia_MAP.Controllers
             else if (request.ToLower() == "describefeaturetype")
             {
                 // Unlike GetFeature, typenames is not checked here, so null or empty is passed on.
-                string wfs = _wfsService.PrepareDescribeFeatureType(typenames, (string)this.Request.Headers["Authorization"]);
+                string wfs = _wfsService.PrepareDescribeFeatureType(typenames, this.Request.Headers["Authorization"]);
 
                 var stream = new MemoryStream(Encoding.UTF8.GetBytes(wfs));
                 stream.Seek(0, SeekOrigin.Begin);

@@ -41,7 +41,7 @@ namespace CylaVia_MAP.Controllers
                 throw new HttpResponseException("Niepoprawny obszar bbox: " + bbox, HttpStatusCode.BadRequest);
             }
 
-            string authorization = (string)this.Request.Headers["Authorization"];
+            string authorization = this.Request.Headers["Authorization"];
 
             return Json(_wfsGeoJSONService.GetWFSGeoJSON(nazwa_typu, viewId, subtype, geographicBBox, authorization));
         }
@@ -56,7 +56,7 @@ namespace CylaVia_MAP.Controllers
                 throw new HttpResponseException("Nieobsługiwany układ współrzędnych: " + srsname, HttpStatusCode.NotImplemented);
             }
 
-            string authorization = (string)this.Request.Headers["Authorization"];
+            string authorization = this.Request.Headers["Authorization"];
 
             return Json(_wfsGeoJSONService.GetWFSGeoJSON(nazwa_typu, id, viewId, authorization));
         }
@@ -65,7 +65,7 @@ namespace CylaVia_MAP.Controllers
         [Route("{nazwa_typu}")]
         public async Task<IActionResult> PostAsync(string nazwa_typu, [FromQuery]int? viewId, [FromBody, BindRequired] GeometryAttr geometryAttr)
         {
-            string authorization = (string)this.Request.Headers["Authorization"];
+            string authorization = this.Request.Headers["Authorization"];
 
             return Json(await _wfsGeoJSONService.AddPassport(nazwa_typu, viewId, geometryAttr, authorization));
         }
@@ -74,7 +74,7 @@ namespace CylaVia_MAP.Controllers
         [Route("{nazwa_typu}/{id}")]
         public async Task<IActionResult> PutAsync(string nazwa_typu, int id, [FromQuery]int? viewId, [FromBody, BindRequired]List<PointD> coordinates)
         {
-            string authorization = (string)this.Request.Headers["Authorization"];
+            string authorization = this.Request.Headers["Authorization"];
 
             return Json(await _wfsGeoJSONService.UpdateCoordinates(nazwa_typu, id, viewId, coordinates, authorization));
         }

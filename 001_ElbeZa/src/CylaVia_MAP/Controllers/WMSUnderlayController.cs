@@ -65,7 +65,7 @@ namespace CylaVia_MAP.Controllers
                 throw new HttpResponseException("Niepoprawny obszar bbox: " + bbox, HttpStatusCode.BadRequest);
             }
 
-            string authorization = (string)this.Request.Headers["Authorization"];
+            string authorization = this.Request.Headers["Authorization"];
 
             using SKBitmap result = _wmsUnderlayService.GetWmsUnderlay(id, layerIds, width, height, level, geographicBBox, leftTop, rightBottom, authorization);
 

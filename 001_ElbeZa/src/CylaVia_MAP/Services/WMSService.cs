@@ -180,7 +180,7 @@ namespace CylaVia_MAP.Services
 
         public string PrepareGetCapabilities(HttpRequest request)
         {
-            _authorization = (string)request.Headers["Authorization"];
+            _authorization = request.Headers["Authorization"];
             string filePath = Directory.GetCurrentDirectory() + "/Data/WmsGetCapabilities.xml";
             string result = System.IO.File.ReadAllText(filePath);
             result = string.Format(
