@@ -157,7 +157,7 @@ namespace CylaVia_MAP.Services
             }
             else if (graphicElement is GraphicVectorSymbol)
             {
-                if ((graphicElement as GraphicVectorSymbol).Coordinates.Count() < 1) return;
+                if (graphicElement.Coordinates.Count() < 1) return;
                 var vectorSymbol = _vectorSymbolService.GetVectorSymbol(symbolId, _authorization);
                 if (vectorSymbol != null)
                 {
@@ -240,14 +240,14 @@ namespace CylaVia_MAP.Services
                     MapUtils.GetEPSGList()
                         .Select(epsg =>
                         {
-                            if (ConversionUtils.TransformPoint("EPSG:4326", epsg, new PointD(minx, miny), out PointD outPoint) && ConversionUtils.TransformPoint("EPSG:4326", epsg, new PointD(maxx, maxy), out PointD outPoint2))
+                            if (ConversionUtils.TransformPoint("EPSG:4326", epsg, new PointD(minx, miny), out PointD lowerLeftCoords) && ConversionUtils.TransformPoint("EPSG:4326", epsg, new PointD(maxx, maxy), out PointD upperRightCoords))
                             {
                                 if (ConversionUtils.EPSGTreatsAsNorthingEasting(epsg))
                                 {
-                                    ConversionUtils.ChangeAxisOrientation(ref outPoint);
-                                    ConversionUtils.ChangeAxisOrientation(ref outPoint2);
+                                    ConversionUtils.ChangeAxisOrientation(ref lowerLeftCoords);
+                                    ConversionUtils.ChangeAxisOrientation(ref upperRightCoords);
                                 }
-                                return $"<BoundingBox CRS=\"{epsg}\" minx=\"{ConversionUtils.DoubleToString(outPoint.X)}\" miny=\"{ConversionUtils.DoubleToString(outPoint.Y)}\" maxx=\"{ConversionUtils.DoubleToString(outPoint2.X)}\" maxy=\"{ConversionUtils.DoubleToString(outPoint2.Y)}\"/>";
+                                return $"<BoundingBox CRS=\"{epsg}\" minx=\"{ConversionUtils.DoubleToString(lowerLeftCoords.X)}\" miny=\"{ConversionUtils.DoubleToString(lowerLeftCoords.Y)}\" maxx=\"{ConversionUtils.DoubleToString(upperRightCoords.X)}\" maxy=\"{ConversionUtils.DoubleToString(upperRightCoords.Y)}\"/>";
                             }
                             else
                             {
