@@ -49,7 +49,7 @@ namespace CylaVia_MAP.Entities
 
         private object GetWebMercatorCoordinates()
         {
-            var webMarcatorCoordinates = coordinates.Select(coord =>
+            var mercatorCoordinates = coordinates.Select(coord =>
             {
                 return ConversionUtils.LonLatToWebMercator(coord.X, coord.Y).ToArray();
             });
@@ -60,14 +60,14 @@ namespace CylaVia_MAP.Entities
             if (type.ToLower() == "polygon")
             {
                 List<IEnumerable<double[]>> result = new List<IEnumerable<double[]>>();
-                result.Add(webMarcatorCoordinates);
+                result.Add(mercatorCoordinates);
                 return result;
             } 
             else if(type.ToLower() == "point")
             {
-                if (webMarcatorCoordinates.Count() > 0)
+                if (mercatorCoordinates.Count() > 0)
                 {
-                    return webMarcatorCoordinates.ToList()[0];
+                    return mercatorCoordinates.ToList()[0];
                 }
                 else
                 {
@@ -76,7 +76,7 @@ namespace CylaVia_MAP.Entities
             }
             else
             {
-                return webMarcatorCoordinates;
+                return mercatorCoordinates;
             }
         }
     }
