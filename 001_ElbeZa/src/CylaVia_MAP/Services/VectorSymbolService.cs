@@ -40,7 +40,7 @@ namespace CylaVia_MAP.Services
             var data = _utilsService.ReadHttpJsonData(restUrl, authorization, out HttpStatusCode statusCode);
             if (statusCode == HttpStatusCode.OK)
             {
-                _vectorSymbols = JsonConvert.DeserializeObject<List<VectorSymbol>>(data); ;
+                _vectorSymbols = JsonConvert.DeserializeObject<List<VectorSymbol>>(data);
             }
             else
             {

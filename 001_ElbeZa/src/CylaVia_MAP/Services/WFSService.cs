@@ -190,7 +190,7 @@ namespace CylaVia_MAP.Services
                     return 0;
                 }
                 return epsgCode;
-            }).ToList().ToList().FindAll(epsgCode =>
+            }).ToList().FindAll(epsgCode =>
                 !(new List<int> { 0, 84, 4326 }).Contains(epsgCode));
 
 
