@@ -62,9 +62,9 @@ namespace CylaVia_MAP.Services
                 }
                 if (geometryProperty.SymbolScale == null)
                 {
-                    // The template scale is a double and the property a float, so the value is
-                    // narrowed here; null stays null.
-                    geometryProperty.SymbolScale = templateParams.Scale == null ? (float?)null : (float?)(float)templateParams.Scale;
+                    // The template scale is an int and the property a float, so the value is
+                    // converted here; null stays null.
+                    geometryProperty.SymbolScale = templateParams.Scale == null ? (float?)null : (float)templateParams.Scale;
                 }
                 if (geometryProperty.SymbolId == null)
                 {
@@ -83,23 +83,23 @@ namespace CylaVia_MAP.Services
             }
             if (geometryProperty.LineStyle != null)
             {
-                defaultGeometryAttr.LineStyle = (int)geometryProperty.LineStyle;
+                defaultGeometryAttr.LineStyle = geometryProperty.LineStyle;
             }
             if (geometryProperty.LineWidth != null)
             {
-                defaultGeometryAttr.LineWidth = (int)geometryProperty.LineWidth;
+                defaultGeometryAttr.LineWidth = geometryProperty.LineWidth;
             }
             if (geometryProperty.Rotation != null)
             {
-                defaultGeometryAttr.Rotation = (float)geometryProperty.Rotation;
+                defaultGeometryAttr.Rotation = geometryProperty.Rotation;
             }
             if (geometryProperty.SymbolScale != null)
             {
-                defaultGeometryAttr.SymbolScale = (float)geometryProperty.SymbolScale;
+                defaultGeometryAttr.SymbolScale = geometryProperty.SymbolScale;
             }
             if (geometryProperty.SymbolId != null)
             {
-                defaultGeometryAttr.SymbolId = (int)geometryProperty.SymbolId;
+                defaultGeometryAttr.SymbolId = geometryProperty.SymbolId;
             }
             return defaultGeometryAttr;
         }
@@ -127,8 +127,6 @@ namespace CylaVia_MAP.Services
                 && (String.IsNullOrEmpty(geometryType) || param.PaintSymbol?.ToLower() == geometryType.ToLower())
                 );
 
-            templateParamList = templateParamList.ToList();
-
             if (templateParamList.Count < 1)
             {
                 return null;
@@ -145,7 +143,7 @@ namespace CylaVia_MAP.Services
                     //ScaleFrom i ScaleTo niepuste
                     var templateParamListTmp1 = templateParamList.FindAll(param =>
                         param.ScaleFrom != null && param.ScaleTo != null &&
-                        param.ScaleFrom <= scale && (double?)param.ScaleTo > scale
+                        param.ScaleFrom <= scale && param.ScaleTo > scale
                     );
                     if (templateParamListTmp1.Count > 0)
                     {
