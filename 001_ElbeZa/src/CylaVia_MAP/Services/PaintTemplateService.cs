@@ -141,45 +141,45 @@ namespace CylaVia_MAP.Services
                 if (foundTemplateParams == null)
                 {
                     //ScaleFrom i ScaleTo niepuste
-                    var templateParamListTmp1 = templateParamList.FindAll(param =>
+                    var closedRangeParams = templateParamList.FindAll(param =>
                         param.ScaleFrom != null && param.ScaleTo != null &&
                         param.ScaleFrom <= scale && param.ScaleTo > scale
                     );
-                    if (templateParamListTmp1.Count > 0)
+                    if (closedRangeParams.Count > 0)
                     {
                         // Sorts by ScaleFrom ascending, so the row with the lowest lower bound is
                         // taken among overlapping matches. The int cast drops fractions of scale
                         // bounds.
-                        templateParamListTmp1.Sort((TemplateParams a, TemplateParams b) => (int)a.ScaleFrom - (int)b.ScaleFrom);
-                        foundTemplateParams = templateParamListTmp1[0];
+                        closedRangeParams.Sort((TemplateParams a, TemplateParams b) => (int)a.ScaleFrom - (int)b.ScaleFrom);
+                        foundTemplateParams = closedRangeParams[0];
                     }
                 }
                 if (foundTemplateParams == null)
                 {
                     //ScaleFrom niepuste ScaleTo puste lub ponad zakres skala
-                    var templateParamListTmp2 = templateParamList.FindAll(param =>
+                    var scaleFromParams = templateParamList.FindAll(param =>
                         param.ScaleFrom != null &&
                         param.ScaleFrom <= scale
                     );
-                    if (templateParamListTmp2.Count > 0)
+                    if (scaleFromParams.Count > 0)
                     {
-                        templateParamListTmp2.Sort((TemplateParams a, TemplateParams b) => (int)b.ScaleFrom - (int)a.ScaleFrom);
-                        foundTemplateParams = templateParamListTmp2[0];
+                        scaleFromParams.Sort((TemplateParams a, TemplateParams b) => (int)b.ScaleFrom - (int)a.ScaleFrom);
+                        foundTemplateParams = scaleFromParams[0];
                     }
                 }
                 if (foundTemplateParams == null)
                 {
                     //ScaleFrom puste lub poni?ej zakres skala ScaleTo niepuste
-                    var templateParamListTmp3 = templateParamList.FindAll(param =>
+                    var scaleToParams = templateParamList.FindAll(param =>
                         param.ScaleTo != null &&
                         param.ScaleTo > scale
                     );
-                    if (templateParamListTmp3.Count > 0)
+                    if (scaleToParams.Count > 0)
                     {
                         // Here the smallest upper bound wins, i.e. the tightest range still above
                         // the scale.
-                        templateParamListTmp3.Sort((TemplateParams a, TemplateParams b) => (int)a.ScaleTo - (int)b.ScaleTo);
-                        foundTemplateParams = templateParamListTmp3[0];
+                        scaleToParams.Sort((TemplateParams a, TemplateParams b) => (int)a.ScaleTo - (int)b.ScaleTo);
+                        foundTemplateParams = scaleToParams[0];
                     }
                 }
             }
