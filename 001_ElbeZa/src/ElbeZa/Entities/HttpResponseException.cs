@@ -11,10 +11,10 @@ namespace ElbeZa.Entities
         /// <summary>
         /// Defaults to status 400; StatusCode is a separate number, 0 unless given.
         /// </summary>
-        public HttpResponseException(string msg, HttpStatusCode hsc = HttpStatusCode.BadRequest, int statusCode = 0)
+        public HttpResponseException(string msg, HttpStatusCode httpStatusCode = HttpStatusCode.BadRequest, int statusCode = 0)
             : base(msg)
         {
-            HttpStatusCode = hsc;
+            HttpStatusCode = httpStatusCode;
             StatusCode = statusCode;
         }
     }
