@@ -42,7 +42,7 @@ namespace ElbeZa.Entities
             RectangleD mbr = Utils.CalcMBR(Coordinates.ToArray());
             // When newCoords is given it replaces Coordinates as the source of the box.
             if (newCoords != null)
-                mbr = Utils.CalcMBR(newCoords.ToArray());
+                mbr = Utils.CalcMBR(newCoords);
             double centerX = (mbr.Right + mbr.Left) / 2;
             double centerY = (mbr.Top + mbr.Bottom) / 2;
             double semimajorAxis = (mbr.Right - mbr.Left) / 2;
