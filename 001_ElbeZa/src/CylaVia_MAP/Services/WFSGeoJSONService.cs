@@ -72,13 +72,13 @@ namespace CylaVia_MAP.Services
                     }
                     using (var response = await httpClient.PostAsync(restUrl, content))
                     {
-                        var errorDetails = "";
+                        var apiResponse = "";
                         try
                         {
                             // The body is read before the status check so the service's error text
                             // can be added to the exception; on success the same text is parsed as
                             // the new passport.
-                            errorDetails = response.Content.ReadAsStringAsync().Result;
+                            apiResponse = response.Content.ReadAsStringAsync().Result;
                         }
                         catch
                         {
@@ -89,13 +89,13 @@ namespace CylaVia_MAP.Services
                         }
                         catch (Exception ex)
                         {
-                            throw new HttpResponseException(ElbeZa.Helpers.Utils.ReadFullErrorMessage(ex) + $" {Environment.NewLine} ({restUrl}) {Environment.NewLine} {errorDetails}", response.StatusCode);
+                            throw new HttpResponseException(ElbeZa.Helpers.Utils.ReadFullErrorMessage(ex) + $" {Environment.NewLine} ({restUrl}) {Environment.NewLine} {apiResponse}", response.StatusCode);
                         }
 
                         var passportList = new List<Passport>();
                         // The response holds one passport, wrapped in a list to reuse the
                         // feature-collection builder.
-                        passportList.Add(JsonConvert.DeserializeObject<Passport>(errorDetails));
+                        passportList.Add(JsonConvert.DeserializeObject<Passport>(apiResponse));
 
                         return PrepareResultGeoJSON(passportList, passportType);
                     };
