@@ -452,64 +452,64 @@ namespace ElbeZa.Helpers
 
         public static double GetDistance(PointD startPoint, PointD finishPoint)
         {
-            double num = startPoint.X * Math.PI / 180;
-            double num2 = startPoint.Y * Math.PI / 180;
-            double num3 = finishPoint.X * Math.PI / 180;
-            double num4 = finishPoint.Y * Math.PI / 180;
+            double lon1 = startPoint.X * Math.PI / 180;
+            double lat1 = startPoint.Y * Math.PI / 180;
+            double lon2 = finishPoint.X * Math.PI / 180;
+            double lat2 = finishPoint.Y * Math.PI / 180;
             // Inputs are degrees, X as longitude and Y as latitude. Each latitude is turned into a
             // reduced latitude by multiplying its tangent by (1 - flattening).
-            double num5 = 0.99664718933522428 * Math.Tan(num2);
-            double num6 = 0.99664718933522428 * Math.Tan(num4);
-            double num7 = 1.0 / Math.Sqrt(1.0 + num5 * num5);
-            double num8 = 1.0 / Math.Sqrt(1.0 + num6 * num6);
-            double num9 = num5 * num7;
-            double num10 = num6 * num8;
-            double num11 = num3 - num;
-            double num12 = num11;
+            double B = 0.99664718933522428 * Math.Tan(lat1);
+            double C = 0.99664718933522428 * Math.Tan(lat2);
+            double F = 1.0 / Math.Sqrt(1.0 + B * B);
+            double G = 1.0 / Math.Sqrt(1.0 + C * C);
+            double BF = B * F;
+            double CG = C * G;
+            double LRad = lon2 - lon1;
+            double Lambda = LRad;
             double delta;
-            double num13;
-            double num14;
-            double num15;
-            double num16;
-            double num17;
-            double num18;
-            double num19;
-            double num20;
-            double num21;
-            double num22;
-            double num23;
+            double GSinL2;
+            double sinSigma;
+            double cosSigma;
+            double sigma;
+            double CosAlpha2;
+            double Cos2SigmaM;
+            double Squared;
+            double a;
+            double b;
+            double Cos2Power;
+            double m;
             do
             {
-                double num24 = Math.Sin(num12);
-                double num25 = Math.Cos(num12);
-                num13 = num8 * num24 * (num8 * num24);
-                double num27 = num7 * num10;
-                double num28 = num9 * num8 * num25;
-                num14 = Math.Sqrt(num13 + (num27 - num28) * (num27 - num28));
-                if (num14 == 0) return 0; // the same point
-                num15 = num9 * num10 + num7 * num8 * num25;
-                num16 = Math.Atan2(num14, num15);
+                double SinL = Math.Sin(Lambda);
+                double CosL = Math.Cos(Lambda);
+                GSinL2 = G * SinL * (G * SinL);
+                double FCG = F * CG;
+                double BFGCosL = BF * G * CosL;
+                sinSigma = Math.Sqrt(GSinL2 + (FCG - BFGCosL) * (FCG - BFGCosL));
+                if (sinSigma == 0) return 0; // the same point
+                cosSigma = BF * CG + F * G * CosL;
+                sigma = Math.Atan2(sinSigma, cosSigma);
                 // Vincenty's inverse formula on an ellipsoid: iterate the longitude difference on
                 // the auxiliary sphere until it changes by less than 1e-5 radians between passes.
                 // The loop has no iteration cap.
-                double num29 = num7 * num8 * num24 / num14;
-                num17 = 1.0 - num29 * num29;
-                num18 = num15 - 2.0 * num9 * num10 / num17;
-                if (double.IsNaN(num18)) num18 = 0; // both points on the equator
-                double num30 = 0.00020955066654848088 * num17 * (4.0 + 0.003352810664775694 * (4.0 - 3.0 * num17));
-                delta = num12;
-                num12 = num11 + (1.0 - num30) * 0.003352810664775694 * num29 * (num16 + num30 * num14 * (num18 + num30 * num15 * (-1.0 + 2.0 * num18 * num18)));
-                delta = num12 - delta;
+                double SinAlpha = F * G * SinL / sinSigma;
+                CosAlpha2 = 1.0 - SinAlpha * SinAlpha;
+                Cos2SigmaM = cosSigma - 2.0 * BF * CG / CosAlpha2;
+                if (double.IsNaN(Cos2SigmaM)) Cos2SigmaM = 0; // both points on the equator
+                double C4B = 0.00020955066654848088 * CosAlpha2 * (4.0 + 0.003352810664775694 * (4.0 - 3.0 * CosAlpha2));
+                delta = Lambda;
+                Lambda = LRad + (1.0 - C4B) * 0.003352810664775694 * SinAlpha * (sigma + C4B * sinSigma * (Cos2SigmaM + C4B * cosSigma * (-1.0 + 2.0 * Cos2SigmaM * Cos2SigmaM)));
+                delta = Lambda - delta;
             }
             while (!(Math.Abs(delta) < 1E-05));
             // Once the loop settles, this computes the ellipsoid series coefficients. The result
             // is in metres, scaled by the semi-minor axis.
-            num19 = num17 * 272331606109.84375 / 40408299984659.16;
-            num20 = 1.0 + num19 / 16384.0 * (4096.0 + num19 * (-768.0 + num19 * (320.0 - 175.0 * num19)));
-            num21 = num19 / 1024.0 * (256.0 + num19 * (-128.0 + num19 * (74.0 - 47.0 * num19)));
-            num22 = num18 * num18;
-            num23 = num21 * num14 * (num18 + num21 / 4.0 * (num15 * (-1.0 + 2.0 * num22) - num21 / 6.0 * num18 * (-3.0 + 4.0 * num14 * num14) * (-3.0 + 4.0 * num22)));
-            return 6356752.3142450005 * num20 * (num16 - num23);
+            Squared = CosAlpha2 * 272331606109.84375 / 40408299984659.16;
+            a = 1.0 + Squared / 16384.0 * (4096.0 + Squared * (-768.0 + Squared * (320.0 - 175.0 * Squared)));
+            b = Squared / 1024.0 * (256.0 + Squared * (-128.0 + Squared * (74.0 - 47.0 * Squared)));
+            Cos2Power = Cos2SigmaM * Cos2SigmaM;
+            m = b * sinSigma * (Cos2SigmaM + b / 4.0 * (cosSigma * (-1.0 + 2.0 * Cos2Power) - b / 6.0 * Cos2SigmaM * (-3.0 + 4.0 * sinSigma * sinSigma) * (-3.0 + 4.0 * Cos2Power)));
+            return 6356752.3142450005 * a * (sigma - m);
         }
 
         public static void ExtractValues(JToken data, ref List<NameValueCollection> parametersList)
