@@ -185,12 +185,12 @@ namespace ElbeZa.Helpers
             // The angle is measured from the +Y axis, using the reference ray (0,100)-(0,0). A
             // point straight down gives a cosine of -1, which FindAngle maps to 0, so that case is
             // forced to pi here.
-            double num = FindAngle(ptA, ptB, ptC);
-            if (num == 0.0 && pt.Y < 0.0)
+            double d = FindAngle(ptA, ptB, ptC);
+            if (d == 0.0 && pt.Y < 0.0)
             {
-                num = DegToRad(180.0);
+                d = DegToRad(180.0);
             }
-            return num;
+            return d;
         }
 
         /// <summary>
@@ -204,31 +204,31 @@ namespace ElbeZa.Helpers
 
         public static double FindAngle(PointD A, PointD B, PointD C)
         {
-            double num = 0.0;
+            double result = 0.0;
             if (A.IsEmpty || B.IsEmpty || C.IsEmpty)
             {
-                return num;
+                return result;
             }
-            double num2 = Math.Pow(A.X - B.X, 2.0) + Math.Pow(A.Y - B.Y, 2.0);
-            double num3 = Math.Pow(B.X - C.X, 2.0) + Math.Pow(B.Y - C.Y, 2.0);
-            double num4 = Math.Pow(A.X - C.X, 2.0) + Math.Pow(A.Y - C.Y, 2.0);
-            if (num2 != 0.0 && num3 != 0.0)
+            double ab2 = Math.Pow(A.X - B.X, 2.0) + Math.Pow(A.Y - B.Y, 2.0);
+            double bc2 = Math.Pow(B.X - C.X, 2.0) + Math.Pow(B.Y - C.Y, 2.0);
+            double ac2 = Math.Pow(A.X - C.X, 2.0) + Math.Pow(A.Y - C.Y, 2.0);
+            if (ab2 != 0.0 && bc2 != 0.0)
             {
                 // Law of cosines on squared side lengths gives the angle at B. Values at exactly
                 // -1 or 1 skip Acos and leave 0, so collinear points yield 0 rather than pi.
-                double num5 = (num2 + num3 - num4) / (2.0 * Math.Sqrt(num2) * Math.Sqrt(num3));
-                if (num5 > -1.0 && num5 < 1.0)
+                double cos = (ab2 + bc2 - ac2) / (2.0 * Math.Sqrt(ab2) * Math.Sqrt(bc2));
+                if (cos > -1.0 && cos < 1.0)
                 {
-                    num = Math.Acos(num5);
+                    result = Math.Acos(cos);
                 }
             }
             // The sign comes from the orientation of A, B, C. A positive determinant
             // (counter-clockwise) gives a negative angle.
             if (Det(A, B, C) > 0.0)
             {
-                num = -num;
+                result = -result;
             }
-            return num;
+            return result;
         }
 
         public static double DegToRad(double angle)
