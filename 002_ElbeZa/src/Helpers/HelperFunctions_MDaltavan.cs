@@ -238,7 +238,7 @@ namespace ElbeZa.Helpers
 
         public static double RadToDeg(double angle)
         {
-            return angle * 57.295779513082323;
+            return angle * (180.0 / Math.PI);
         }
 
         public static double Det(PointD A, PointD B, PointD C)
