@@ -196,21 +196,21 @@ namespace ElbeZa.Helpers
             if (string.IsNullOrEmpty(filter)) return false;
 
             var doc = XElement.Parse(filter);
-            var el1 = doc.Descendants().FirstOrDefault(e => e.Name.LocalName.ToLower() == "lowercorner");
-            var el2 = doc.Descendants().FirstOrDefault(e => e.Name.LocalName.ToLower() == "uppercorner");
+            var lowerCorner = doc.Descendants().FirstOrDefault(e => e.Name.LocalName.ToLower() == "lowercorner");
+            var upperCorner = doc.Descendants().FirstOrDefault(e => e.Name.LocalName.ToLower() == "uppercorner");
 
-            if (el1 == null || el2 == null) return false;
+            if (lowerCorner == null || upperCorner == null) return false;
 
-            var values1 = el1.Value.Split(' ');
-            var values2 = el2.Value.Split(' ');
+            var coordLt = lowerCorner.Value.Split(' ');
+            var coordGb = upperCorner.Value.Split(' ');
 
-            if (values1.Length != 2 || values2.Length != 2) return false;
+            if (coordLt.Length != 2 || coordGb.Length != 2) return false;
 
-            leftTop.X = Convert.ToDouble(values1[0], CultureInfo.InvariantCulture);
-            leftTop.Y = Convert.ToDouble(values1[1], CultureInfo.InvariantCulture);
+            leftTop.X = Convert.ToDouble(coordLt[0], CultureInfo.InvariantCulture);
+            leftTop.Y = Convert.ToDouble(coordLt[1], CultureInfo.InvariantCulture);
 
-            rightBottom.X = Convert.ToDouble(values2[0], CultureInfo.InvariantCulture);
-            rightBottom.Y = Convert.ToDouble(values2[1], CultureInfo.InvariantCulture);
+            rightBottom.X = Convert.ToDouble(coordGb[0], CultureInfo.InvariantCulture);
+            rightBottom.Y = Convert.ToDouble(coordGb[1], CultureInfo.InvariantCulture);
 
             if (EPSGTreatsAsNorthingEasting(epsg))
             {
