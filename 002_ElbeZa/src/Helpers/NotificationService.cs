@@ -170,12 +170,12 @@ namespace ElbeZa.Helpers
                             _paintTemplateService.ClearPaintTemplate();
                             // Schema element ids are mapped to passport type ids, and ids with no
                             // passport type are left out.
-                            var paintedSchemaTypeId = ids
+                            var passportTypeIds = ids
                                 .Select(schemaelementId => _passportTypeService.GetPassportTypeBySchemaTypeId(schemaelementId))
                                 .Where(passportType => passportType != null)
                                 .Select(passportType => passportType.Id)
                                 .ToArray();
-                            _hubContext.Clients.All.SendAsync("ReloadPaintTemplate", string.Join(",", paintedSchemaTypeId));
+                            _hubContext.Clients.All.SendAsync("ReloadPaintTemplate", string.Join(",", passportTypeIds));
                             break;
                         case 7: // Usunięcie sesji
                             ids.ForEach((data) =>
