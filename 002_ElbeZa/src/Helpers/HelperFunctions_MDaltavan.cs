@@ -147,33 +147,33 @@ namespace ElbeZa.Helpers
 
             // Great-circle forward step on a sphere of radius 6378137 m. X and Y are degrees
             // (longitude, latitude) while azimuth is already in radians. For example, distance
-            // 6378137 gives c = 1 radian of arc.
-            double a = (ptStart.X * Math.PI) / 180;
-            double b = (ptStart.Y * Math.PI) / 180;
+            // 6378137 gives dr = 1 radian of arc.
+            double lon0 = (ptStart.X * Math.PI) / 180;
+            double lat0 = (ptStart.Y * Math.PI) / 180;
             // At a pole, cos(latitude) is about 0, so the direction is undefined. That case is
             // refused unless the azimuth points straight north or south.
-            if (Math.Abs(Math.Cos(b)) < 5e-11 && !(Math.Abs(Math.Sin(azimuth)) < 5e-11))
+            if (Math.Abs(Math.Cos(lat0)) < 5e-11 && !(Math.Abs(Math.Sin(azimuth)) < 5e-11))
             {
                 return false;
             }
-            double c = distance / 6378137;
-            double d = 0.0;
-            double e = 0.0;
-            e = Math.Asin(Math.Sin(b) * Math.Cos(c) + Math.Cos(b) * Math.Sin(c) * Math.Cos(azimuth));
+            double dr = distance / 6378137;
+            double lon1 = 0.0;
+            double lat1 = 0.0;
+            lat1 = Math.Asin(Math.Sin(lat0) * Math.Cos(dr) + Math.Cos(lat0) * Math.Sin(dr) * Math.Cos(azimuth));
             // When the destination lands on a pole, its longitude is meaningless and is set to 0.
-            if (Math.Abs(Math.Cos(e)) < 5e-11)
+            if (Math.Abs(Math.Cos(lat1)) < 5e-11)
             {
-                d = 0.0;
+                lon1 = 0.0;
             }
             else
             {
-                double f = Math.Atan2(Math.Sin(azimuth) * Math.Sin(c) * Math.Cos(b), Math.Cos(c) - Math.Sin(b) * Math.Sin(e));
+                double f = Math.Atan2(Math.Sin(azimuth) * Math.Sin(dr) * Math.Cos(lat0), Math.Cos(dr) - Math.Sin(lat0) * Math.Sin(lat1));
                 // Folds the longitude into [-pi, pi). Jmod keeps the sign of the divisor, unlike
                 // the % operator. For example, Jmod(-1, 2*pi) = 2*pi - 1.
-                d = Jmod(a - f + Math.PI, 2 * Math.PI) - Math.PI;
+                lon1 = Jmod(lon0 - f + Math.PI, 2 * Math.PI) - Math.PI;
             }
-            pt.X = (d * 180) / Math.PI;
-            pt.Y = (e * 180) / Math.PI;
+            pt.X = (lon1 * 180) / Math.PI;
+            pt.Y = (lat1 * 180) / Math.PI;
             return true;
         }
 
