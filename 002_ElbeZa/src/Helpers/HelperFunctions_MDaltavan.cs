@@ -103,20 +103,20 @@ namespace ElbeZa.Helpers
         {
             // generate points
             List<PointD> allPoints = new List<PointD>();
-            double angleR = angle * Math.PI / 180.0;
-            double da = Math.Sin(angleR);
-            double db = Math.Cos(angleR);
+            double beta = angle * Math.PI / 180.0;
+            double sinbeta = Math.Sin(beta);
+            double cosbeta = Math.Cos(beta);
             // The step is 360 / steps in integer degrees. For example, steps = 7 gives a step of
             // 51, so 8 points are generated, not 7.
             for (int i = 0; i < 360; i += 360 / steps)
             {
-                double angleStepR = i * Math.PI / 180.0;
-                double dx = Math.Sin(angleStepR);
-                double dy = Math.Cos(angleStepR);
+                double alpha = i * Math.PI / 180.0;
+                double sinalpha = Math.Sin(alpha);
+                double cosalpha = Math.Cos(alpha);
                 // Point on an ellipse with semi-axes a and b, rotated by angle degrees about the
                 // centre (x, y).
-                double pointX = x + (a * dy * db - b * dx * da);
-                double pointY = y + (a * dy * da + b * dx * db);
+                double pointX = x + (a * cosalpha * cosbeta - b * sinalpha * sinbeta);
+                double pointY = y + (a * cosalpha * sinbeta + b * sinalpha * cosbeta);
                 allPoints.Add(new PointD(pointX, pointY));
             }
             // The ring is closed by repeating the first point, unless rounding already made the
