@@ -379,16 +379,16 @@ namespace ElbeZa.Helpers
         {
             string ip = "unknown";
             string name = "unknown";
-            var ipV4 = connection.RemoteIpAddress;
-            if (ipV4 is not null)
+            var remoteIpAddress = connection.RemoteIpAddress;
+            if (remoteIpAddress is not null)
             {
                 // Mapping to IPv4 turns IPv4-mapped IPv6 addresses into dotted form.
-                ip = ipV4.MapToIPv4().ToString();
+                ip = remoteIpAddress.MapToIPv4().ToString();
 
                 try
                 {
                     // A reverse DNS lookup can block or fail. On failure the name stays "unknown".
-                    name = Dns.GetHostEntry(ipV4).HostName;
+                    name = Dns.GetHostEntry(remoteIpAddress).HostName;
                 }
                 catch
                 {
