@@ -103,20 +103,20 @@ namespace ElbeZa.Helpers
         {
             // generate points
             List<PointD> allPoints = new List<PointD>();
-            double angleR = angle * Math.PI / 180.0;
-            double da = Math.Sin(angleR);
-            double db = Math.Cos(angleR);
+            double beta = angle * Math.PI / 180.0;
+            double sinbeta = Math.Sin(beta);
+            double cosbeta = Math.Cos(beta);
             // The step is 360 / steps in integer degrees. For example, steps = 7 gives a step of
             // 51, so 8 points are generated, not 7.
             for (int i = 0; i < 360; i += 360 / steps)
             {
-                double angleStepR = i * Math.PI / 180.0;
-                double dx = Math.Sin(angleStepR);
-                double dy = Math.Cos(angleStepR);
+                double alpha = i * Math.PI / 180.0;
+                double sinalpha = Math.Sin(alpha);
+                double cosalpha = Math.Cos(alpha);
                 // Point on an ellipse with semi-axes a and b, rotated by angle degrees about the
                 // centre (x, y).
-                double pointX = x + (a * dy * db - b * dx * da);
-                double pointY = y + (a * dy * da + b * dx * db);
+                double pointX = x + (a * cosalpha * cosbeta - b * sinalpha * sinbeta);
+                double pointY = y + (a * cosalpha * sinbeta + b * sinalpha * cosbeta);
                 allPoints.Add(new PointD(pointX, pointY));
             }
             // The ring is closed by repeating the first point, unless rounding already made the
@@ -147,33 +147,33 @@ namespace ElbeZa.Helpers
 
             // Great-circle forward step on a sphere of radius 6378137 m. X and Y are degrees
             // (longitude, latitude) while azimuth is already in radians. For example, distance
-            // 6378137 gives c = 1 radian of arc.
-            double a = (ptStart.X * Math.PI) / 180;
-            double b = (ptStart.Y * Math.PI) / 180;
+            // 6378137 gives dr = 1 radian of arc.
+            double lon0 = (ptStart.X * Math.PI) / 180;
+            double lat0 = (ptStart.Y * Math.PI) / 180;
             // At a pole, cos(latitude) is about 0, so the direction is undefined. That case is
             // refused unless the azimuth points straight north or south.
-            if (Math.Abs(Math.Cos(b)) < 5e-11 && !(Math.Abs(Math.Sin(azimuth)) < 5e-11))
+            if (Math.Abs(Math.Cos(lat0)) < 5e-11 && !(Math.Abs(Math.Sin(azimuth)) < 5e-11))
             {
                 return false;
             }
-            double c = distance / 6378137;
-            double d = 0.0;
-            double e = 0.0;
-            e = Math.Asin(Math.Sin(b) * Math.Cos(c) + Math.Cos(b) * Math.Sin(c) * Math.Cos(azimuth));
+            double dr = distance / 6378137;
+            double lon1 = 0.0;
+            double lat1 = 0.0;
+            lat1 = Math.Asin(Math.Sin(lat0) * Math.Cos(dr) + Math.Cos(lat0) * Math.Sin(dr) * Math.Cos(azimuth));
             // When the destination lands on a pole, its longitude is meaningless and is set to 0.
-            if (Math.Abs(Math.Cos(e)) < 5e-11)
+            if (Math.Abs(Math.Cos(lat1)) < 5e-11)
             {
-                d = 0.0;
+                lon1 = 0.0;
             }
             else
             {
-                double f = Math.Atan2(Math.Sin(azimuth) * Math.Sin(c) * Math.Cos(b), Math.Cos(c) - Math.Sin(b) * Math.Sin(e));
+                double f = Math.Atan2(Math.Sin(azimuth) * Math.Sin(dr) * Math.Cos(lat0), Math.Cos(dr) - Math.Sin(lat0) * Math.Sin(lat1));
                 // Folds the longitude into [-pi, pi). Jmod keeps the sign of the divisor, unlike
                 // the % operator. For example, Jmod(-1, 2*pi) = 2*pi - 1.
-                d = Jmod(a - f + Math.PI, 2 * Math.PI) - Math.PI;
+                lon1 = Jmod(lon0 - f + Math.PI, 2 * Math.PI) - Math.PI;
             }
-            pt.X = (d * 180) / Math.PI;
-            pt.Y = (e * 180) / Math.PI;
+            pt.X = (lon1 * 180) / Math.PI;
+            pt.Y = (lat1 * 180) / Math.PI;
             return true;
         }
 
@@ -185,12 +185,12 @@ namespace ElbeZa.Helpers
             // The angle is measured from the +Y axis, using the reference ray (0,100)-(0,0). A
             // point straight down gives a cosine of -1, which FindAngle maps to 0, so that case is
             // forced to pi here.
-            double num = FindAngle(ptA, ptB, ptC);
-            if (num == 0.0 && pt.Y < 0.0)
+            double d = FindAngle(ptA, ptB, ptC);
+            if (d == 0.0 && pt.Y < 0.0)
             {
-                num = DegToRad(180.0);
+                d = DegToRad(180.0);
             }
-            return num;
+            return d;
         }
 
         /// <summary>
@@ -204,31 +204,31 @@ namespace ElbeZa.Helpers
 
         public static double FindAngle(PointD A, PointD B, PointD C)
         {
-            double num = 0.0;
+            double result = 0.0;
             if (A.IsEmpty || B.IsEmpty || C.IsEmpty)
             {
-                return num;
+                return result;
             }
-            double num2 = Math.Pow(A.X - B.X, 2.0) + Math.Pow(A.Y - B.Y, 2.0);
-            double num3 = Math.Pow(B.X - C.X, 2.0) + Math.Pow(B.Y - C.Y, 2.0);
-            double num4 = Math.Pow(A.X - C.X, 2.0) + Math.Pow(A.Y - C.Y, 2.0);
-            if (num2 != 0.0 && num3 != 0.0)
+            double ab2 = Math.Pow(A.X - B.X, 2.0) + Math.Pow(A.Y - B.Y, 2.0);
+            double bc2 = Math.Pow(B.X - C.X, 2.0) + Math.Pow(B.Y - C.Y, 2.0);
+            double ac2 = Math.Pow(A.X - C.X, 2.0) + Math.Pow(A.Y - C.Y, 2.0);
+            if (ab2 != 0.0 && bc2 != 0.0)
             {
                 // Law of cosines on squared side lengths gives the angle at B. Values at exactly
                 // -1 or 1 skip Acos and leave 0, so collinear points yield 0 rather than pi.
-                double num5 = (num2 + num3 - num4) / (2.0 * Math.Sqrt(num2) * Math.Sqrt(num3));
-                if (num5 > -1.0 && num5 < 1.0)
+                double cos = (ab2 + bc2 - ac2) / (2.0 * Math.Sqrt(ab2) * Math.Sqrt(bc2));
+                if (cos > -1.0 && cos < 1.0)
                 {
-                    num = Math.Acos(num5);
+                    result = Math.Acos(cos);
                 }
             }
             // The sign comes from the orientation of A, B, C. A positive determinant
             // (counter-clockwise) gives a negative angle.
             if (Det(A, B, C) > 0.0)
             {
-                num = -num;
+                result = -result;
             }
-            return num;
+            return result;
         }
 
         public static double DegToRad(double angle)
@@ -238,7 +238,7 @@ namespace ElbeZa.Helpers
 
         public static double RadToDeg(double angle)
         {
-            return angle * 57.295779513082323;
+            return angle * (180.0 / Math.PI);
         }
 
         public static double Det(PointD A, PointD B, PointD C)
@@ -379,16 +379,16 @@ namespace ElbeZa.Helpers
         {
             string ip = "unknown";
             string name = "unknown";
-            var ipV4 = connection.RemoteIpAddress;
-            if (ipV4 is not null)
+            var remoteIpAddress = connection.RemoteIpAddress;
+            if (remoteIpAddress is not null)
             {
                 // Mapping to IPv4 turns IPv4-mapped IPv6 addresses into dotted form.
-                ip = ipV4.MapToIPv4().ToString();
+                ip = remoteIpAddress.MapToIPv4().ToString();
 
                 try
                 {
                     // A reverse DNS lookup can block or fail. On failure the name stays "unknown".
-                    name = Dns.GetHostEntry(ipV4).HostName;
+                    name = Dns.GetHostEntry(remoteIpAddress).HostName;
                 }
                 catch
                 {
@@ -452,64 +452,64 @@ namespace ElbeZa.Helpers
 
         public static double GetDistance(PointD startPoint, PointD finishPoint)
         {
-            double num = startPoint.X * Math.PI / 180;
-            double num2 = startPoint.Y * Math.PI / 180;
-            double num3 = finishPoint.X * Math.PI / 180;
-            double num4 = finishPoint.Y * Math.PI / 180;
+            double lon1 = startPoint.X * Math.PI / 180;
+            double lat1 = startPoint.Y * Math.PI / 180;
+            double lon2 = finishPoint.X * Math.PI / 180;
+            double lat2 = finishPoint.Y * Math.PI / 180;
             // Inputs are degrees, X as longitude and Y as latitude. Each latitude is turned into a
             // reduced latitude by multiplying its tangent by (1 - flattening).
-            double num5 = 0.99664718933522428 * Math.Tan(num2);
-            double num6 = 0.99664718933522428 * Math.Tan(num4);
-            double num7 = 1.0 / Math.Sqrt(1.0 + num5 * num5);
-            double num8 = 1.0 / Math.Sqrt(1.0 + num6 * num6);
-            double num9 = num5 * num7;
-            double num10 = num6 * num8;
-            double num11 = num3 - num;
-            double num12 = num11;
+            double B = 0.99664718933522428 * Math.Tan(lat1);
+            double C = 0.99664718933522428 * Math.Tan(lat2);
+            double F = 1.0 / Math.Sqrt(1.0 + B * B);
+            double G = 1.0 / Math.Sqrt(1.0 + C * C);
+            double BF = B * F;
+            double CG = C * G;
+            double LRad = lon2 - lon1;
+            double Lambda = LRad;
             double delta;
-            double num13;
-            double num14;
-            double num15;
-            double num16;
-            double num17;
-            double num18;
-            double num19;
-            double num20;
-            double num21;
-            double num22;
-            double num23;
+            double GSinL2;
+            double sinSigma;
+            double cosSigma;
+            double sigma;
+            double CosAlpha2;
+            double Cos2SigmaM;
+            double Squared;
+            double a;
+            double b;
+            double Cos2Power;
+            double m;
             do
             {
-                double num24 = Math.Sin(num12);
-                double num25 = Math.Cos(num12);
-                num13 = num8 * num24 * (num8 * num24);
-                double num27 = num7 * num10;
-                double num28 = num9 * num8 * num25;
-                num14 = Math.Sqrt(num13 + (num27 - num28) * (num27 - num28));
-                if (num14 == 0) return 0; // the same point
-                num15 = num9 * num10 + num7 * num8 * num25;
-                num16 = Math.Atan2(num14, num15);
+                double SinL = Math.Sin(Lambda);
+                double CosL = Math.Cos(Lambda);
+                GSinL2 = G * SinL * (G * SinL);
+                double FCG = F * CG;
+                double BFGCosL = BF * G * CosL;
+                sinSigma = Math.Sqrt(GSinL2 + (FCG - BFGCosL) * (FCG - BFGCosL));
+                if (sinSigma == 0) return 0; // the same point
+                cosSigma = BF * CG + F * G * CosL;
+                sigma = Math.Atan2(sinSigma, cosSigma);
                 // Vincenty's inverse formula on an ellipsoid: iterate the longitude difference on
                 // the auxiliary sphere until it changes by less than 1e-5 radians between passes.
                 // The loop has no iteration cap.
-                double num29 = num7 * num8 * num24 / num14;
-                num17 = 1.0 - num29 * num29;
-                num18 = num15 - 2.0 * num9 * num10 / num17;
-                if (double.IsNaN(num18)) num18 = 0; // both points on the equator
-                double num30 = 0.00020955066654848088 * num17 * (4.0 + 0.003352810664775694 * (4.0 - 3.0 * num17));
-                delta = num12;
-                num12 = num11 + (1.0 - num30) * 0.003352810664775694 * num29 * (num16 + num30 * num14 * (num18 + num30 * num15 * (-1.0 + 2.0 * num18 * num18)));
-                delta = num12 - delta;
+                double SinAlpha = F * G * SinL / sinSigma;
+                CosAlpha2 = 1.0 - SinAlpha * SinAlpha;
+                Cos2SigmaM = cosSigma - 2.0 * BF * CG / CosAlpha2;
+                if (double.IsNaN(Cos2SigmaM)) Cos2SigmaM = 0; // both points on the equator
+                double C4B = 0.00020955066654848088 * CosAlpha2 * (4.0 + 0.003352810664775694 * (4.0 - 3.0 * CosAlpha2));
+                delta = Lambda;
+                Lambda = LRad + (1.0 - C4B) * 0.003352810664775694 * SinAlpha * (sigma + C4B * sinSigma * (Cos2SigmaM + C4B * cosSigma * (-1.0 + 2.0 * Cos2SigmaM * Cos2SigmaM)));
+                delta = Lambda - delta;
             }
             while (!(Math.Abs(delta) < 1E-05));
             // Once the loop settles, this computes the ellipsoid series coefficients. The result
             // is in metres, scaled by the semi-minor axis.
-            num19 = num17 * 272331606109.84375 / 40408299984659.16;
-            num20 = 1.0 + num19 / 16384.0 * (4096.0 + num19 * (-768.0 + num19 * (320.0 - 175.0 * num19)));
-            num21 = num19 / 1024.0 * (256.0 + num19 * (-128.0 + num19 * (74.0 - 47.0 * num19)));
-            num22 = num18 * num18;
-            num23 = num21 * num14 * (num18 + num21 / 4.0 * (num15 * (-1.0 + 2.0 * num22) - num21 / 6.0 * num18 * (-3.0 + 4.0 * num14 * num14) * (-3.0 + 4.0 * num22)));
-            return 6356752.3142450005 * num20 * (num16 - num23);
+            Squared = CosAlpha2 * 272331606109.84375 / 40408299984659.16;
+            a = 1.0 + Squared / 16384.0 * (4096.0 + Squared * (-768.0 + Squared * (320.0 - 175.0 * Squared)));
+            b = Squared / 1024.0 * (256.0 + Squared * (-128.0 + Squared * (74.0 - 47.0 * Squared)));
+            Cos2Power = Cos2SigmaM * Cos2SigmaM;
+            m = b * sinSigma * (Cos2SigmaM + b / 4.0 * (cosSigma * (-1.0 + 2.0 * Cos2Power) - b / 6.0 * Cos2SigmaM * (-3.0 + 4.0 * sinSigma * sinSigma) * (-3.0 + 4.0 * Cos2Power)));
+            return 6356752.3142450005 * a * (sigma - m);
         }
 
         public static void ExtractValues(JToken data, ref List<NameValueCollection> parametersList)
