@@ -77,9 +77,9 @@ namespace ElbeZa.Repositories
         }
 
         /// <summary>
-        /// Metoda implementuje metodę z interfejsu <see cref="IDiagramService.GetPeparedElements(int, int, int)"/>
+        /// Metoda implementuje metodę z interfejsu <see cref="IDiagramService.GetPreparedElements(int, int, int)"/>
         /// </summary>
-        public List<object> GetPeparedElements(int passportTypeId, int passportTableId, int diagramTypeId)
+        public List<object> GetPreparedElements(int passportTypeId, int passportTableId, int diagramTypeId)
         {
             string sql = "";
             List<object> diagramElements = new List<object>();

@@ -12,7 +12,7 @@ namespace ElbeZa.Repositories
         Dictionary<int, string> GetDiagramTypeNames();
         Dictionary<int, List<int>> GetDiagramAssociation();
         List<Object> GetElements(string id, int diagramInfoId, int diagramTypeId);
-        List<Object> GetPeparedElements(int passportTypeId, int passportTableId, int diagramTypeId);
+        List<Object> GetPreparedElements(int passportTypeId, int passportTableId, int diagramTypeId);
         List<Object> GetElementsAfterInsert(int passportTypeId, int sourceId, int destId);
         /// <summary>
         /// The element type tells a node apart from a link, since both are deleted by id.
