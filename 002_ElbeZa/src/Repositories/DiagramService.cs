@@ -293,8 +293,8 @@ namespace ElbeZa.Repositories
             pars = new DBParameters();
             pars.AddIn("PASSPORT_TYPE_ID", passportTypeId);
             pars.AddIn("DESTID", destId);
-            DBRecords records2 = _dbService.ExecuteQuery(sql, pars);
-            records2.ForEach(delegate (DBRecord record)
+            DBRecords elementRecords = _dbService.ExecuteQuery(sql, pars);
+            elementRecords.ForEach(delegate (DBRecord record)
             {
                 diagramElements.Add(record.GetString("JSON_ELEMENT", ""));
             });
