@@ -175,7 +175,7 @@ namespace ElbeZa.Repositories
         
         private void LLToUnderlayXY(double lon, double lat, int zoom, ref int tileX, ref int tileY)
         {
-            LLToXY(lon, lat, zoom, ref tileX, ref tileY);
+            LLToTileXY(lon, lat, zoom, ref tileX, ref tileY);
             TileToUnderlayTile(ref tileX, ref tileY);
         }
 
@@ -183,7 +183,7 @@ namespace ElbeZa.Repositories
         /// Web Mercator lon/lat to tile indices. Example at zoom 1: lon 0 gives x = 0.5*512 = 256,
         /// so tileX = 1.
         /// </summary>
-        private void LLToXY(double lon, double lat, int zoom, ref int tileX, ref int tileY)
+        private void LLToTileXY(double lon, double lat, int zoom, ref int tileX, ref int tileY)
         {
             lon *= Math.PI / 180;
             double x = (lon + Math.PI) / (2 * Math.PI) * (TILE_SIZE << zoom);
