@@ -19,7 +19,7 @@ namespace ElbeZa.Repositories
     /// </summary>
     public class QueryService : IQueryService
     {
-        #region Serives
+        #region Services
 
         private readonly IDBService _dbService;
         private readonly ICacheService _cacheService;

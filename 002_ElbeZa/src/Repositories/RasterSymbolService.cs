@@ -9,7 +9,7 @@ namespace ElbeZa.Repositories
     /// </summary>
     public class RasterSymbolService : IRasterSymbolService
     {
-        #region Serives
+        #region Services
 
         private readonly IDBService _dbService;
         private readonly ICacheService _cacheService;

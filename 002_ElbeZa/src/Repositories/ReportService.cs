@@ -12,7 +12,7 @@ namespace ElbeZa.Repositories
     /// </summary>
     public class ReportService : IReportService
     {
-        #region Serives
+        #region Services
 
         private readonly IDBService _dbService;
 

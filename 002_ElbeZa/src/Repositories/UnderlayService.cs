@@ -19,7 +19,7 @@ namespace ElbeZa.Repositories
         /// </summary>
         private const int UNDERLAY_TILE_MULTIPLIER = 8;
 
-        #region Serives
+        #region Services
 
         private readonly IDBService _dbService;
 
