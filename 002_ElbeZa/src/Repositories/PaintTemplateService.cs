@@ -55,7 +55,7 @@ namespace ElbeZa.Repositories
 
             var paintTemplate = new PaintTemplate();
 
-            var passportTyps = _passportTypeService.GetPassportTypes();
+            var passportTypes = _passportTypeService.GetPassportTypes();
 
             var parameters = new DBParameters();
             parameters.AddIn("ID_DEFAULT_CONFIG", defaultConfigId);
@@ -66,7 +66,7 @@ namespace ElbeZa.Repositories
 
                 // A style row whose ID_PASSPORT_TYPE matches no known passport type is still kept,
                 // under an empty type name.
-                var passportType = passportTyps.Find(passportType => passportType.SchemaTypeId == record.GetInt("ID_PASSPORT_TYPE", -1));
+                var passportType = passportTypes.Find(passportType => passportType.SchemaTypeId == record.GetInt("ID_PASSPORT_TYPE", -1));
 
                 // FillColor stays null unless FILLED is set, so an unfilled shape ignores any
                 // FILLCOLOR value; a missing NR becomes layer -1.
