@@ -218,20 +218,14 @@ namespace ElbeZa.Repositories
         private bool ParseGPS(string value, out double? result)
         {
             result = null;
-            string value1 = value;
             // EXIF GPS values arrive as three bracketed numbers (degrees, minutes, seconds); each
-            // call consumes the first bracket left in value1, so the order of the three calls
+            // call consumes the first bracket left in value, so the order of the three calls
             // matters.
-            if (ParseGPSValue(ref value1, out double? h) && ParseGPSValue(ref value1, out double? m) && ParseGPSValue(ref value1, out double? s))
+            if (ParseGPSValue(ref value, out double? h) && ParseGPSValue(ref value, out double? m) && ParseGPSValue(ref value, out double? s))
             {
                 // Degrees plus minutes/60 plus seconds/3600, e.g. (52) (13) (30) gives 52.225. No
                 // hemisphere is read, so the result is never negative.
-                double? retVal = h;
-                double? sm = m / 60;
-                double? sumM = retVal + sm;
-                double? ss = s / 3600;
-                double? sumSs = sumM + ss;
-                result = sumSs;
+                result = h + m / 60 + s / 3600;
                 return true;
             }
             else
