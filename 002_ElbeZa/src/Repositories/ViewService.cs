@@ -136,16 +136,16 @@ public class ViewService : IViewService
 
         // SQL "= NULL" never matches, so the no-subtype case needs IS NULL to delete the existing
         // row.
-        var passportSubtypeBuilder = "ID_PASSPORT_TYPE_TYP is NULL";
+        var passportSubtypeCondition = "ID_PASSPORT_TYPE_TYP is NULL";
 
         if (passportSubtype != null)
         {
-            passportSubtypeBuilder = $"ID_PASSPORT_TYPE_TYP = {passportSubtype.Id}";
+            passportSubtypeCondition = $"ID_PASSPORT_TYPE_TYP = {passportSubtype.Id}";
         }
 
         // Delete then insert acts as an upsert keyed by user, type and subtype; both run as
         // separate statements.
-        var query = "delete from FAST_WEB_OPTIONS where ID_ADM_UZYTKOWNIK = :ID_ADM_UZYTKOWNIK and ID_PASSPORT_TYPE = :ID_PASSPORT_TYPE and " + passportSubtypeBuilder;
+        var query = "delete from FAST_WEB_OPTIONS where ID_ADM_UZYTKOWNIK = :ID_ADM_UZYTKOWNIK and ID_PASSPORT_TYPE = :ID_PASSPORT_TYPE and " + passportSubtypeCondition;
 
         var parameters = new DBParameters();
 
