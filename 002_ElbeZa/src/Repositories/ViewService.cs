@@ -304,10 +304,10 @@ public class ViewService : IViewService
 
         // Order siblings by NAME keeps depth-first order, which AddViewFolder depends on to attach
         // each folder to the right parent.
-        var query1 = "select ID, NAME, ID_USER, LEVEL from FAST_SCHEMA_VIEW_FOLDER where ID_SCHEMA = :ID_SCHEMA and ID_USER = :ID_USER start with ID_PARENT_FOLDER is NULL connect by prior ID = ID_PARENT_FOLDER order siblings by NAME";
-        var records1 = _dbService.ExecuteQuery(query1, parameters);
+        var folderQuery = "select ID, NAME, ID_USER, LEVEL from FAST_SCHEMA_VIEW_FOLDER where ID_SCHEMA = :ID_SCHEMA and ID_USER = :ID_USER start with ID_PARENT_FOLDER is NULL connect by prior ID = ID_PARENT_FOLDER order siblings by NAME";
+        var folderRecords = _dbService.ExecuteQuery(folderQuery, parameters);
 
-        records1.ForEach(record =>
+        folderRecords.ForEach(record =>
         {
             var viewFolder = new ViewFolder()
             {
@@ -322,10 +322,10 @@ public class ViewService : IViewService
         });
 
         // Returns the user's own views plus shared views with a NULL user, only top-level ones.
-        var query2 = "select ID, NAME, ID_USER, ID_FOLDER, AREA_LEFT, AREA_TOP, AREA_RIGHT, AREA_BOTTOM from FAST_SCHEMA_VIEW where ID_SCHEMA=:ID_SCHEMA and ((ID_USER IS NULL) or (ID_USER = :ID_USER)) and ID_FAST_SCHEMA_VIEW is NULL order by NAME";
-        var records2 = _dbService.ExecuteQuery(query2, parameters);
+        var viewQuery = "select ID, NAME, ID_USER, ID_FOLDER, AREA_LEFT, AREA_TOP, AREA_RIGHT, AREA_BOTTOM from FAST_SCHEMA_VIEW where ID_SCHEMA=:ID_SCHEMA and ((ID_USER IS NULL) or (ID_USER = :ID_USER)) and ID_FAST_SCHEMA_VIEW is NULL order by NAME";
+        var viewRecords = _dbService.ExecuteQuery(viewQuery, parameters);
 
-        records2.ForEach(record =>
+        viewRecords.ForEach(record =>
         {
             Bbox? bbox = null;
             var left = record.GetDouble("AREA_LEFT");
