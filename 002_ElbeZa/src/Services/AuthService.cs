@@ -53,9 +53,9 @@ public class AuthService : IAuthService
       if (recordsUser.Count > 0)
       {
          var userId = recordsUser[0].GetInt("ID", 0);
-         var password2 = _utilsService.DecodeString(recordsUser[0].GetString("HASLO", ""));
+         var storedPassword = _utilsService.DecodeString(recordsUser[0].GetString("HASLO", ""));
          var licenceId = recordsUser[0].GetInt("ID_LICENCJA");
-         if (password == password2)
+         if (password == storedPassword)
          {
             var diskSerialNumberCheck = false;
             if (checkLicence)
