@@ -206,7 +206,7 @@ namespace ElbeZa.Services
                     DBParameterType.BOOLEAN => OracleDbType.Int16, // Oracle's SQL has no boolean: 1 or 0
                     _ => OracleDbType.Varchar2,
                 };
-            parameter.Value = dbParameter.Value is bool flag ? (flag ? 1 : 0) : dbParameter.Value ?? DBNull.Value;
+            parameter.Value = dbParameter.Value is bool boolValue ? (boolValue ? 1 : 0) : dbParameter.Value ?? DBNull.Value;
             if (dbParameter.Size.HasValue) parameter.Size = dbParameter.Size.Value;
             return parameter;
         }
