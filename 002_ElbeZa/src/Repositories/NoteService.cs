@@ -37,11 +37,11 @@ namespace ElbeZa.Repositories
             parameters.AddIn("ID_PASSPORT_TYPE", passportType.Id);
             parameters.AddIn("PASSPORT_TABLE_ID", passportId);
 
-            var condition = "select v.* from NOTATKA_OBIEKT n " +
+            var sql = "select v.* from NOTATKA_OBIEKT n " +
                 " inner join KART_WEB_V v on (v.ID_PASSPORT_TYPE = passport_types.Notatka and v.PASSPORT_TABLE_ID = n.ID_NOTATKA) " +
                 " where n.ID_PASSPORT_TYPE = :ID_PASSPORT_TYPE and n.PASSPORT_TABLE_ID = :PASSPORT_TABLE_ID";
 
-            var records = _dbService.ExecuteQuery(condition, parameters);
+            var records = _dbService.ExecuteQuery(sql, parameters);
             records.ForEach(record =>
             {
                 var id = record.GetInt("PASSPORT_TABLE_ID");
