@@ -78,8 +78,7 @@ namespace ElbeZa.Repositories
 
                 var jsonData = JsonSerializer.Serialize(details.Select(detail => new { key = detail.name, value = detail.value }), new JsonSerializerOptions { WriteIndented = false });
 
-                var passport = new Passport(id, passportType.Name, "", "", "", jsonData);
-                returnedPassport = passport;
+                returnedPassport = new Passport(id, passportType.Name, "", "", "", jsonData);
             }
 
             return returnedPassport;    
