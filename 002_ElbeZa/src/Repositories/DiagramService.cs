@@ -77,9 +77,9 @@ namespace ElbeZa.Repositories
         }
 
         /// <summary>
-        /// Metoda implementuje metodę z interfejsu <see cref="IDiagramService.GetPeparedElements(int, int, int)"/>
+        /// Metoda implementuje metodę z interfejsu <see cref="IDiagramService.GetPreparedElements(int, int, int)"/>
         /// </summary>
-        public List<object> GetPeparedElements(int passportTypeId, int passportTableId, int diagramTypeId)
+        public List<object> GetPreparedElements(int passportTypeId, int passportTableId, int diagramTypeId)
         {
             string sql = "";
             List<object> diagramElements = new List<object>();
@@ -293,8 +293,8 @@ namespace ElbeZa.Repositories
             pars = new DBParameters();
             pars.AddIn("PASSPORT_TYPE_ID", passportTypeId);
             pars.AddIn("DESTID", destId);
-            DBRecords records2 = _dbService.ExecuteQuery(sql, pars);
-            records2.ForEach(delegate (DBRecord record)
+            DBRecords elementRecords = _dbService.ExecuteQuery(sql, pars);
+            elementRecords.ForEach(delegate (DBRecord record)
             {
                 diagramElements.Add(record.GetString("JSON_ELEMENT", ""));
             });
