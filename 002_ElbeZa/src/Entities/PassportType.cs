@@ -35,10 +35,10 @@ namespace ElbeZa.Entities
         /// descriptions get the matching ending. An unknown suffix is still appended to Name while
         /// the descriptions stay unchanged.
         /// </summary>
-        public PassportType(PassportType passportType, string sufix)
+        public PassportType(PassportType passportType, string suffix)
         {
             string description = "";
-            switch (sufix)
+            switch (suffix)
             {
                 case "_POINT":
                     description = "_punktowe";
@@ -52,7 +52,7 @@ namespace ElbeZa.Entities
             }
 
             Id = passportType.Id;
-            Name = passportType.Name + sufix;
+            Name = passportType.Name + suffix;
             DescriptionSg = passportType.DescriptionSg + description;
             DescriptionPl = passportType.DescriptionPl + description;
             SchemaTypeId = passportType.SchemaTypeId;
@@ -169,21 +169,21 @@ namespace ElbeZa.Entities
         /// </summary>
         public PassportTypeEx(PassportType passportType, int geometryType, Bbox bbox)
         {
-            string sufix = "";
+            string suffix = "";
             switch (geometryType)
             {
-                case 1:
-                    sufix = "_POINT";
+                case (int)Helpers.DBGeometryType.POINT:
+                    suffix = "_POINT";
                     break;
-                case 2:
-                    sufix = "_LINESTRING";
+                case (int)Helpers.DBGeometryType.LINESTRING:
+                    suffix = "_LINESTRING";
                     break;
-                case 3:
-                    sufix = "_POLYGON";
+                case (int)Helpers.DBGeometryType.POLYGON:
+                    suffix = "_POLYGON";
                     break;
             }
-            if (sufix != "")
-                PassportType = new PassportType(passportType, sufix);
+            if (suffix != "")
+                PassportType = new PassportType(passportType, suffix);
             else
                 PassportType = passportType;
 

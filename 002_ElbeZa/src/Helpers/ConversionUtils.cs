@@ -202,15 +202,15 @@ namespace ElbeZa.Helpers
             if (lowerCorner == null || upperCorner == null) return false;
 
             var coordLt = lowerCorner.Value.Split(' ');
-            var coordGb = upperCorner.Value.Split(' ');
+            var coordRb = upperCorner.Value.Split(' ');
 
-            if (coordLt.Length != 2 || coordGb.Length != 2) return false;
+            if (coordLt.Length != 2 || coordRb.Length != 2) return false;
 
             leftTop.X = Convert.ToDouble(coordLt[0], CultureInfo.InvariantCulture);
             leftTop.Y = Convert.ToDouble(coordLt[1], CultureInfo.InvariantCulture);
 
-            rightBottom.X = Convert.ToDouble(coordGb[0], CultureInfo.InvariantCulture);
-            rightBottom.Y = Convert.ToDouble(coordGb[1], CultureInfo.InvariantCulture);
+            rightBottom.X = Convert.ToDouble(coordRb[0], CultureInfo.InvariantCulture);
+            rightBottom.Y = Convert.ToDouble(coordRb[1], CultureInfo.InvariantCulture);
 
             if (EPSGTreatsAsNorthingEasting(epsg))
             {

@@ -277,21 +277,21 @@ namespace ElbeZa.Helpers
 
             if (geometryType == DBGeometryType.POINT && values.Count() > 1 && !String.IsNullOrEmpty(values[1]))
             {
-                string[] Coordinates = values[1].Split(',');
-                if (Coordinates.Count() == 2)
+                string[] coordinates = values[1].Split(',');
+                if (coordinates.Count() == 2)
                 {
                     result = new List<PointD>();
-                    result.Add(new PointD(Convert.ToDouble(Coordinates[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(Coordinates[1], System.Globalization.CultureInfo.InvariantCulture)));
+                    result.Add(new PointD(Convert.ToDouble(coordinates[0], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(coordinates[1], System.Globalization.CultureInfo.InvariantCulture)));
                 }
             }
             if (values.Count() > 2 && !String.IsNullOrEmpty(values[2]))
             {
-                string[] Dimensions = values[2].Split(',');
-                if (Dimensions.Count() == 3)
+                string[] rgb = values[2].Split(',');
+                if (rgb.Count() == 3)
                 {
-                    int j = Convert.ToInt32(Dimensions[0]);
-                    int A = Convert.ToInt32(Dimensions[1]);
-                    int b = Convert.ToInt32(Dimensions[2]);
+                    int r = Convert.ToInt32(rgb[0]);
+                    int g = Convert.ToInt32(rgb[1]);
+                    int b = Convert.ToInt32(rgb[2]);
                 }
             }
             // A non-empty fourth field replaces any point parsed from the second field. It is read
@@ -299,9 +299,9 @@ namespace ElbeZa.Helpers
             if (values.Count() > 3 && !String.IsNullOrEmpty(values[3]))
             {
                 result = new List<PointD>();
-                string[] Coordinates = values[3].Split(',');
-                for (int i = 0; i < Coordinates.Count(); i += 2)
-                    result.Add(new PointD(Convert.ToDouble(Coordinates[i], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(Coordinates[i + 1], System.Globalization.CultureInfo.InvariantCulture)));
+                string[] coordinates = values[3].Split(',');
+                for (int i = 0; i < coordinates.Count(); i += 2)
+                    result.Add(new PointD(Convert.ToDouble(coordinates[i], System.Globalization.CultureInfo.InvariantCulture), Convert.ToDouble(coordinates[i + 1], System.Globalization.CultureInfo.InvariantCulture)));
             }
 
             return result;
@@ -336,16 +336,16 @@ namespace ElbeZa.Helpers
             return System.Security.SecurityElement.Escape(result);
         }
 
-        public static string ReadStringEx(BinaryReader reader, int Length)
+        public static string ReadStringEx(BinaryReader reader, int fieldLength)
         {
             // Reads a field with a fixed width, then skips the rest of the field's bytes so the
             // reader lands on the next field.
             long start = reader.BaseStream.Position;
             string result = ReadStringEx(reader);
             int read = (int)(reader.BaseStream.Position - start) - 1;
-            if (read < Length)
+            if (read < fieldLength)
             {
-                byte[] trash = reader.ReadBytes(Length - read);
+                byte[] trash = reader.ReadBytes(fieldLength - read);
             }
             return result;
         }
@@ -452,21 +452,21 @@ namespace ElbeZa.Helpers
 
         public static double GetDistance(PointD startPoint, PointD finishPoint)
         {
-            double lon1 = startPoint.X * Math.PI / 180;
-            double lat1 = startPoint.Y * Math.PI / 180;
-            double lon2 = finishPoint.X * Math.PI / 180;
-            double lat2 = finishPoint.Y * Math.PI / 180;
+            double fLon1 = startPoint.X * Math.PI / 180;
+            double fLat1 = startPoint.Y * Math.PI / 180;
+            double fLon2 = finishPoint.X * Math.PI / 180;
+            double fLat2 = finishPoint.Y * Math.PI / 180;
             // Inputs are degrees, X as longitude and Y as latitude. Each latitude is turned into a
             // reduced latitude by multiplying its tangent by (1 - flattening).
-            double B = 0.99664718933522428 * Math.Tan(lat1);
-            double C = 0.99664718933522428 * Math.Tan(lat2);
+            double B = 0.99664718933522428 * Math.Tan(fLat1);
+            double C = 0.99664718933522428 * Math.Tan(fLat2);
             double F = 1.0 / Math.Sqrt(1.0 + B * B);
             double G = 1.0 / Math.Sqrt(1.0 + C * C);
             double BF = B * F;
             double CG = C * G;
-            double LRad = lon2 - lon1;
+            double LRad = fLon2 - fLon1;
             double Lambda = LRad;
-            double delta;
+            double last;
             double GSinL2;
             double sinSigma;
             double cosSigma;
@@ -497,11 +497,11 @@ namespace ElbeZa.Helpers
                 Cos2SigmaM = cosSigma - 2.0 * BF * CG / CosAlpha2;
                 if (double.IsNaN(Cos2SigmaM)) Cos2SigmaM = 0; // both points on the equator
                 double C4B = 0.00020955066654848088 * CosAlpha2 * (4.0 + 0.003352810664775694 * (4.0 - 3.0 * CosAlpha2));
-                delta = Lambda;
+                last = Lambda;
                 Lambda = LRad + (1.0 - C4B) * 0.003352810664775694 * SinAlpha * (sigma + C4B * sinSigma * (Cos2SigmaM + C4B * cosSigma * (-1.0 + 2.0 * Cos2SigmaM * Cos2SigmaM)));
-                delta = Lambda - delta;
+                last = Lambda - last;
             }
-            while (!(Math.Abs(delta) < 1E-05));
+            while (!(Math.Abs(last) < 1E-05));
             // Once the loop settles, this computes the ellipsoid series coefficients. The result
             // is in metres, scaled by the semi-minor axis.
             Squared = CosAlpha2 * 272331606109.84375 / 40408299984659.16;
